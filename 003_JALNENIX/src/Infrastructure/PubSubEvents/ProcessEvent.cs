@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace JALNENIX.Infrastructure.PubSubEvents
+{
+    /// <summary>
+    /// Process Event
+    /// </summary>
+    public class ProcessEvent : PubSubEvent<bool>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using Prism.Events;
+using System;
+
+namespace JALNENIX.Infrastructure.PubSubEvents
+{
+    /// <summary>
+    /// User Photo Editable Event
+    /// </summary>
+    public class UserPhotoEditableEvent : PubSubEvent<Tuple<Guid, bool>> { }
+}

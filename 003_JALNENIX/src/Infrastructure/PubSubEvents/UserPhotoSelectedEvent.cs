@@ -1,0 +1,9 @@
+using Prism.Events;
+
+namespace JALNENIX.Infrastructure.PubSubEvents
+{
+    /// <summary>
+    /// User Photo Selected Event
+    /// </summary>
+    public class UserPhotoSelectedEvent : PubSubEvent<string>{}
+}

@@ -1,0 +1,13 @@
+namespace JALNENIX.Modules.Camera.ViewModels
+{
+    /// <summary>
+    /// Holds no state or commands.
+    /// </summary>
+    public class CameraStatusViewModel
+    {
+        public CameraStatusViewModel()
+        {
+            
+        }        
+    }
+}
