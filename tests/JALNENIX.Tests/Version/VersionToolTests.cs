@@ -1,0 +1,27 @@
+// Tests of the version tool (010): runs the built JALNENIX.Version.dll, which the project reference
+// places in this test's output folder.
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace JALNENIX.Tests.Version
+{
+    public class VersionToolTests
+    {
+        [Fact]
+        public void NoArgument_PrintsError()
+        {
+            var startInfo = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "JALNENIX.Version.dll"))
+            {
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            };
+            using var process = Process.Start(startInfo);
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+
+            Assert.Equal("Error", output.Trim());
+        }
+    }
+}
