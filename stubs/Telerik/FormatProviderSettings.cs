@@ -7,8 +7,7 @@ namespace Telerik.Windows.Documents.Fixed.FormatProviders
     /// </summary>
     public enum ReadingMode
     {
-        AllAtOnce,
-        OnDemand
+        AllAtOnce
     }
 
     /// <summary>
