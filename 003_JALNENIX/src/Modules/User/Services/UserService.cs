@@ -461,7 +461,7 @@ namespace JALNENIX.Modules.User.Services
             Printer.PrinterStatus printerStatus = _printerService.GetStatus();
 
             // Check if the print job has started
-            if (_printingStatus && printerStatus == Printer.PrinterStatus.Ready)
+            if (_printingStatus && printerStatus == Printer.PrinterStatus.STATUS_OK)
             {
                 _printingStatus = false;
 
@@ -471,9 +471,9 @@ namespace JALNENIX.Modules.User.Services
 
             _printingStatus = false;
 
-            // OfflineInUse means the printer is busy; the head of the queue is retried on a later
+            // STATUS_PRINTING means the printer is busy; the head of the queue is retried on a later
             // tick.
-            if (printerStatus == Printer.PrinterStatus.OfflineInUse)
+            if (printerStatus == Printer.PrinterStatus.STATUS_PRINTING)
             {
                 _dispatcherTimerPrintQueue.Start();
                 return;
@@ -493,7 +493,7 @@ namespace JALNENIX.Modules.User.Services
             // completed; any other status marks it failed and it is sent again below.
             if (userPhotoModel.Printing)
             {
-                if (printerStatus == Printer.PrinterStatus.Ready)
+                if (printerStatus == Printer.PrinterStatus.STATUS_OK)
                 {
                     userPhotoModel.Printing = false;
                     UserPhotoModelsPrinting.Remove(userPhotoModel);
@@ -582,7 +582,7 @@ namespace JALNENIX.Modules.User.Services
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     // Check Status of Printer
-                    if (_printerService.GetStatus() == Printer.PrinterStatus.Ready)
+                    if (_printerService.GetStatus() == Printer.PrinterStatus.STATUS_OK)
                     {
                         PrinterInfoModel printerInfo = _printerService.GetPrinterInfo();
 
