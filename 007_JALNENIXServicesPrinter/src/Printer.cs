@@ -229,7 +229,7 @@ namespace JALNENIX.Services.Printer
         {
             int port = FindPort();
             string media = ReadText(GetMedia, port);
-            IcmModel icmModel = _icmModels.FirstOrDefault(x => port >= 0 && ((PrinterTypes)x.PrinterTypes).ToString() == PrinterModelValue.PrinterType && x.MediaType == media);
+            IcmModel icmModel = _icmModels.FirstOrDefault(x => ((PrinterTypes)x.PrinterTypes).ToString() == PrinterModelValue.PrinterType && x.MediaType == media);
             return icmModel == null ? string.Empty : ("./Res/ICM/" + icmModel.IcmFile).GetResourceFilePath();
         }
 
@@ -289,6 +289,7 @@ namespace JALNENIX.Services.Printer
         /// </summary>
         private int FindPort()
         {
+            // Room for more printers than a kiosk has; the first one is used.
             PortInfo[] ports = new PortInfo[8];
             if (Call(() => GetPrinterPortNum(ports), 0) <= 0)
             {
