@@ -261,7 +261,7 @@ namespace JALNENIX.Services.EZShare
                 FileInfo downloadpath = new FileInfo(Path.Combine(Path.GetTempPath(), "autprint.mrk"));
 
                 //http://192.168.4.1/download?file=MISC\AUTPRINT.MRK
-                var requestUri = new Uri(@"http://192.168.4.1/download?file=MISC%5CAUTPRINT.MRK");
+                var requestUri = new Uri(Settings.Url + "/download?file=MISC%5CAUTPRINT.MRK");
 
                 _logger.Info("DownloadFromCard() " + requestUri?.ToString());
 
@@ -311,7 +311,7 @@ namespace JALNENIX.Services.EZShare
                         var filedir = printJob.SRC.Split('/')[2];
 
                         var cmd = new StringBuilder();
-                        cmd.Append(@"http://192.168.4.1/download?fname=");
+                        cmd.Append(Settings.Url + "/download?fname=");
                         cmd.Append(printJob.FILENAME);//fname
                         cmd.Append(@"&fdir=");
                         cmd.Append(filedir);//fdir

@@ -1,5 +1,6 @@
 using JALNENIX.Interfaces;
 using PropertyChanged;
+using System.ComponentModel;
 
 namespace JALNENIX.Services.FlashAir.Models
 {
@@ -10,6 +11,7 @@ namespace JALNENIX.Services.FlashAir.Models
     [AddINotifyPropertyChangedInterface]
     public class FlashAirStatus : IWifiCardStatus
     {
+        public event PropertyChangedEventHandler PropertyChanged;
         public int DownloadingCount { get; set; }
         public string MemoryCapacity { get; set; }
         public bool IsConnected { get; set; }

@@ -431,7 +431,7 @@ namespace JALNENIX.Modules.User.ViewModels
                         ShowErrorMessage("InvalidPassword");
                     }
                     break;
-                case WiFiTestStatus.HandledException:
+                case WiFiTestStatus.Default:
                     ShowErrorMessage("HandledException");
                     break;
             }

@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using JALNENIX.Services.Extensions;
+using JALNENIX.Services.EZShare;
+using JALNENIX.Services.EZShare.Models;
+using JALNENIX.Services.Logging;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace JALNENIX.Tests.WifiCards
+{
+    [Collection("WifiCards")]
+    public class EZShareTests : WifiCardTest
+    {
+        private readonly ILoggerFacade _logger = new NLogLogger();
+
+        public EZShareTests()
+        {
+            // The long interval keeps the next pass asleep until the service is stopped.
+            var settings = new EZShareSettings { Enabled = true, PollingInterval = 600000, Ssid = "CardNet", WifiPassword = "secret", Url = Server.Url, SessionFolder = SessionDir };
+            File.WriteAllText("./Res/EZShareSettings.json".GetResourceFilePath(), JsonConvert.SerializeObject(settings));
+        }
+
+        private static string Job(string src)
+        {
+            return $"[JOB]\r\nPRT PID = 001\r\nPRT TYP = STD\r\nPRT QTY = 001\r\nIMG FMT = EXIF2 -J\r\n<IMG SRC = \"{src}\">\r\n";
+        }
+
+        [Fact]
+        public async Task OnePass_CopiesThePrintOrderAndDownloadsTheOrderedPictures()
+        {
+            AddCardFile("MISC/AUTPRINT.MRK", "[HDR]\r\nGEN REV = 01.10\r\nGEN CRT = \"CAMERA\" -01.00\r\nGEN DTM = 2021:03:15:22:37:10\r\n"
+                + Job("../DCIM/100CANON/..\\IMG_0003.JPG") + Job("../DCIM/100CANON/IMG_0001.JPG") + Job("../DCIM/100CANON/IMG_0002.JPG"));
+            AddCardFile("DCIM/100CANON/IMG_0001.JPG", "card 1");
+            AddCardFile("DCIM/100CANON/IMG_0002.JPG", "card 2");
+            AddCardFile("DCIM/100CANON/IMG_0003.JPG", "card 3");
+            var ordered = Path.Combine(SessionDir, "IMG_0001.JPG");
+            File.WriteAllText(Path.Combine(SessionDir, "IMG_0002.JPG"), "session 2");
+            var service = new EZCardService(new EzAutoDownloadService(_logger), _logger);
+
+            service.StartService();
+            try
+            {
+                await WaitFor(() => service.Status.IsConnected && File.Exists(ordered) && File.ReadAllText(ordered) == "card 1");
+            }
+            finally
+            {
+                service.StopService();
+            }
+
+            Assert.Equal(new[] { "IMG_0001.JPG", "IMG_0002.JPG", "autprint.mrk" },
+                Directory.GetFiles(SessionDir).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+            Assert.Equal("session 2", File.ReadAllText(Path.Combine(SessionDir, "IMG_0002.JPG")));
+        }
+
+        [Theory]
+        [InlineData("NoSuchCard", "secret", WiFiTestStatus.NoAccessPoint)]
+        [InlineData("CardNet", "wrong", WiFiTestStatus.InvalidPassword)]
+        [InlineData("CardNet", "secret", WiFiTestStatus.Connected)]
+        public async Task TestWifiConnectionSettings_ReportsTheOutcome(string ssid, string password, WiFiTestStatus expected)
+        {
+            var service = new EZCardService(new EzAutoDownloadService(_logger), _logger);
+            var result = new TaskCompletionSource<WiFiTestStatus>();
+
+            service.TestWifiConnectionSettings(ssid, password, result.SetResult);
+
+            Assert.Equal(expected, await result.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public async Task AutoDownload_KeepsTheNewestPicturesWithinTheCap_AndDropsThoseGoneFromTheCard()
+        {
+            AddCardFile("DCIM/100CANON/IMG_0001.JPG", "card 1", new DateTime(2021, 3, 15, 10, 0, 0));
+            AddCardFile("DCIM/100CANON/IMG_0002.JPG", "card 2", new DateTime(2021, 3, 15, 10, 1, 0));
+            AddCardFile("DCIM/100CANON/IMG_0003.JPG", "card 3", new DateTime(2021, 3, 15, 10, 2, 0));
+            var local = "./EzShareImages/100CANON".GetResourceDirectoryInfo().FullName;
+            var service = new EzAutoDownloadService(_logger);
+            service.SetMaxNumberDownloadImages(2);
+            try
+            {
+                await Pass(service);
+                Assert.Equal(new[] { "IMG_0002.JPG", "IMG_0003.JPG" }, Directory.GetFiles(local).Select(Path.GetFileName).OrderBy(n => n));
+                var image = service.GetImage(Path.Combine(local, "IMG_0003.JPG"));
+                Assert.Equal("20210315100200000", image.CreatedDate);
+                Assert.True(image.NewImage);
+
+                File.Delete(Path.Combine(CardDir, "DCIM/100CANON/IMG_0003.JPG"));
+                await Pass(service);
+                Assert.Equal(new[] { "IMG_0001.JPG", "IMG_0002.JPG" }, Directory.GetFiles(local).Select(Path.GetFileName).OrderBy(n => n));
+                Assert.Null(service.GetImage(Path.Combine(local, "IMG_0003.JPG")));
+            }
+            finally
+            {
+                service.DeleteAllImages();
+            }
+        }
+
+        /// <summary>
+        /// One auto-download pass, in EZCardService's order.
+        /// </summary>
+        private static async Task Pass(EzAutoDownloadService service)
+        {
+            var images = service.GetImages();
+            service.RemoveImages(images);
+            await service.DownloadImages(service.GetDownloadImages(images));
+        }
+    }
+}
