@@ -33,13 +33,11 @@ namespace JALNENIX.Services.ImageProcessing
             using (var photo = LoadBitmap(finalFile))
             {
                 graphics.Clear(Color.White);
-                graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
 
                 // The width × height area is scaled to cover the page and centred on it.
                 var scale = Math.Max(printWidth / (double)width, printHeight / (double)height);
-                float w = (float)(width * scale), h = (float)(height * scale);
-                graphics.DrawImage(photo, new RectangleF((printWidth - w) / 2, (printHeight - h) / 2, w, h));
+                int w = (int)Math.Round(width * scale), h = (int)Math.Round(height * scale);
+                DrawScaled(graphics, photo, new Rectangle((printWidth - w) / 2, (printHeight - h) / 2, w, h));
             }
 
             return page;
@@ -64,8 +62,10 @@ namespace JALNENIX.Services.ImageProcessing
             using (var regular = new Font(FontName, dpi / 10f, FontStyle.Regular, GraphicsUnit.Pixel))
             {
                 graphics.Clear(Color.White);
-                graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 graphics.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
+                // The photos are copied pixel for pixel.
+                graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
+                graphics.PixelOffsetMode = PixelOffsetMode.Half;
 
                 var count = outputLayout.NumberOfImages;
                 var columns = Math.Max(1, Math.Min(count, (outputLayout.Width - 2 * margin + gap) / (photo.Width + gap)));
@@ -92,7 +92,7 @@ namespace JALNENIX.Services.ImageProcessing
                     {
                         var scale = Math.Min(info.Width / (double)logo.Width, dpi / 2d / logo.Height);
                         var logoHeight = (int)(logo.Height * scale);
-                        graphics.DrawImage(logo, new Rectangle(info.X, y, (int)(logo.Width * scale), logoHeight));
+                        DrawScaled(graphics, logo, new Rectangle(info.X, y, (int)(logo.Width * scale), logoHeight));
                         y += logoHeight + gap;
                     }
                 }

@@ -262,9 +262,7 @@ namespace JALNENIX.Services.ImageProcessing
             using (var graphics = Graphics.FromImage(bitmap))
             {
                 graphics.Clear(Color.White);
-                graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
-                graphics.DrawImage(image, new Rectangle(0, 0, width, height));
+                DrawScaled(graphics, image, new Rectangle(0, 0, width, height));
             }
 
             return bitmap;
@@ -338,21 +336,30 @@ namespace JALNENIX.Services.ImageProcessing
             var bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
             bitmap.SetResolution(source.HorizontalResolution, source.VerticalResolution);
             using (var graphics = Graphics.FromImage(bitmap))
-            using (var attributes = new ImageAttributes())
             using (var transform = new System.Drawing.Drawing2D.Matrix((float)matrix.M11, (float)matrix.M12,
                        (float)matrix.M21, (float)matrix.M22, (float)matrix.OffsetX, (float)matrix.OffsetY))
             {
                 graphics.Clear(Color.White);
-                graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
                 graphics.Transform = transform;
-                // Keeps the bicubic filter from pulling white into the image's own edges.
-                attributes.SetWrapMode(WrapMode.TileFlipXY);
-                graphics.DrawImage(source, new Rectangle(0, 0, source.Width, source.Height), 0, 0, source.Width,
-                    source.Height, GraphicsUnit.Pixel, attributes);
+                DrawScaled(graphics, source, new Rectangle(0, 0, source.Width, source.Height));
             }
 
             return bitmap;
+        }
+
+        /// <summary>
+        /// Draws the whole image into the area with the bicubic filter.
+        /// </summary>
+        private static void DrawScaled(Graphics graphics, Image image, Rectangle area)
+        {
+            graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
+            graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
+            using (var attributes = new ImageAttributes())
+            {
+                // Keeps the filter from pulling the white around the image into its own edges.
+                attributes.SetWrapMode(WrapMode.TileFlipXY);
+                graphics.DrawImage(image, area, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, attributes);
+            }
         }
 
         internal static PixelBuffer ReadPixels(Bitmap bitmap)
