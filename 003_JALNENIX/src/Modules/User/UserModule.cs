@@ -1,4 +1,5 @@
 using JALNENIX.Infrastructure;
+using JALNENIX.Modules.User.Services;
 using JALNENIX.Modules.User.Views;
 using Prism.Ioc;
 using Prism.Modularity;
@@ -50,6 +51,40 @@ namespace JALNENIX.Modules.User
         public static string DisplayNumberImagesView => nameof(Views.DisplayNumberImagesView);
         #endregion
         
+        /// <summary>
+        /// The user and menu-command services are shared by every view model. Each view reached
+        /// through RequestNavigate is registered under its class name.
+        /// </summary>
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterSingleton<IUserService, UserService>();
+            containerRegistry.RegisterSingleton<IUserMenuCommandService, UserMenuCommandService>();
+
+            containerRegistry.RegisterForNavigation<ConfirmationMessageView>();
+            containerRegistry.RegisterForNavigation<PrintPreviewView>();
+            containerRegistry.RegisterForNavigation<BiometricResultView>();
+            containerRegistry.RegisterForNavigation<EditPhotoView>();
+            containerRegistry.RegisterForNavigation<ProductSelectionView>();
+            containerRegistry.RegisterForNavigation<ImageSelectionView>();
+            containerRegistry.RegisterForNavigation<SettingsView>();
+            containerRegistry.RegisterForNavigation<TemplatesView>();
+            containerRegistry.RegisterForNavigation<TemplateEditView>();
+            containerRegistry.RegisterForNavigation<PrintQueueView>();
+            containerRegistry.RegisterForNavigation<MaintenanceView>();
+            containerRegistry.RegisterForNavigation<HelpView>();
+            containerRegistry.RegisterForNavigation<WebBrowserView>();
+            containerRegistry.RegisterForNavigation<HelpVideosView>();
+            containerRegistry.RegisterForNavigation<VideoView>();
+            containerRegistry.RegisterForNavigation<PasswordView>();
+            containerRegistry.RegisterForNavigation<SdCardView>();
+            containerRegistry.RegisterForNavigation<BrandView>();
+            containerRegistry.RegisterForNavigation<TextInputView>();
+            containerRegistry.RegisterForNavigation<OverlayView>();
+            containerRegistry.RegisterForNavigation<UpdatingView>();
+            containerRegistry.RegisterForNavigation<PdfView>();
+            containerRegistry.RegisterForNavigation<DisplayNumberImagesView>();
+        }
+
         /// <summary>
         /// Views registered here appear as soon as their regions exist. Every other view is shown
         /// only through navigation.

@@ -69,7 +69,7 @@ namespace JALNENIX.Modules.User.Services
             // ToList copies the keys, so entries can be removed while looping.
             foreach (var key in productModels.Keys.ToList())
             {
-                if (productModels[key].ProductTypeValue == ProductType.User)
+                if (productModels[key].ProductTypeValue == ProductType.Custom)
                 {
                     productModels.Remove(key);
                 }
@@ -135,7 +135,7 @@ namespace JALNENIX.Modules.User.Services
             var productModel = new ProductModel
             {
                 Id = model.Name,
-                ProductTypeValue = ProductType.User,
+                ProductTypeValue = ProductType.Custom,
                 Copies = 1,
                 IconFile = "./Res/Images/CustomTemplate.png"
             };

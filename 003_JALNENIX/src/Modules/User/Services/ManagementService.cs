@@ -1,6 +1,5 @@
 using JALNENIX.Infrastructure.Models;
 using JALNENIX.Infrastructure.PubSubEvents;
-using JALNENIX.Interfaces.Services;
 using JALNENIX.Services.Logging;
 using Prism.Events;
 using System;

@@ -1,4 +1,3 @@
-using JALNENIX.Interfaces.Services;
 using JALNENIX.Services.Extensions;
 using JALNENIX.Services.Logging;
 using System;

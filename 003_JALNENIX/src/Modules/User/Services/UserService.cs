@@ -956,7 +956,7 @@ namespace JALNENIX.Modules.User.Services
         {
             // Only template products have a layout, and only when the templates service has one
             // for this Id.
-            if (CurrentProductModel != null && CurrentProductModel.ProductTypeValue == ProductType.Template &&
+            if (CurrentProductModel != null && CurrentProductModel.ProductTypeValue == ProductType.Custom &&
                 _customTemplatesService.TemplateLayoutModels.Keys.Contains(CurrentProductModel.Id))
                 return _customTemplatesService.TemplateLayoutModels[CurrentProductModel.Id];
             return null;
@@ -1045,7 +1045,7 @@ namespace JALNENIX.Modules.User.Services
         private string GetSsid()
         {
             // The SSID comes from whichever card type the user selected.
-            if (_userSettingsService.SDCardModelValue.SDCard == SDCardType.ZeroWifi)
+            if (_userSettingsService.SDCardModelValue.SDCard == SDCardType.FlashAir)
                 return _flashAirService.Settings.Ssid;
             if (_userSettingsService.SDCardModelValue.SDCard == SDCardType.EZShare)
                 return _ezCardService.Settings.Ssid;
@@ -1061,7 +1061,7 @@ namespace JALNENIX.Modules.User.Services
                 if (!IsImageSelectionActive || !_ezCardService.Settings.AutoDownload)
                     _ezCardService.StartService();
             }
-            else if (_userSettingsService.SDCardModelValue.SDCard == SDCardType.ZeroWifi)
+            else if (_userSettingsService.SDCardModelValue.SDCard == SDCardType.FlashAir)
             {
                 _flashAirService.StartService();
             }
@@ -1074,7 +1074,7 @@ namespace JALNENIX.Modules.User.Services
                 if (!IsImageSelectionActive || !_ezCardService.Settings.AutoDownload)
                     _ezCardService.StopService();
             }
-            else if (_userSettingsService.SDCardModelValue.SDCard == SDCardType.ZeroWifi)
+            else if (_userSettingsService.SDCardModelValue.SDCard == SDCardType.FlashAir)
             {
                 _flashAirService.StopService();
             }
@@ -1129,7 +1129,7 @@ namespace JALNENIX.Modules.User.Services
                 }
             }
 
-            if (_userSettingsService.SDCardModelValue.SDCard == SDCardType.ZeroWifi)
+            if (_userSettingsService.SDCardModelValue.SDCard == SDCardType.FlashAir)
             {
                 // FlashAir Capacity / Free FlashAir Capacity
 
@@ -1422,7 +1422,7 @@ namespace JALNENIX.Modules.User.Services
         private void UpdateFlashAirStatus(string propertyName)
         {
             IWifiCardService _cardService = null;
-            if (_userSettingsService.SDCardModelValue.SDCard == SDCardType.ZeroWifi)
+            if (_userSettingsService.SDCardModelValue.SDCard == SDCardType.FlashAir)
             {
                 _cardService = _flashAirService;
             }
@@ -1551,7 +1551,7 @@ namespace JALNENIX.Modules.User.Services
 
             printSettings.ProductId = CurrentProductModel.Id;
 
-            if (CurrentProductModel.ProductTypeValue == ProductType.Template)
+            if (CurrentProductModel.ProductTypeValue == ProductType.Custom)
                 printSettings.ProductName = CurrentProductModel.Id;
             else
                 printSettings.ProductName = _appLanguagesService.ProductTextConverter.GetString("Products",
@@ -1597,7 +1597,7 @@ namespace JALNENIX.Modules.User.Services
                 _appLanguagesService.ViewTextConverter.GetString("Certification", "Entity",
                     _appLanguagesService.CurrentAppSupportedLang.CultureInfo) + " ";
 
-            if (CurrentProductModel.ProductTypeValue == ProductType.Template)
+            if (CurrentProductModel.ProductTypeValue == ProductType.Custom)
                 printSettings.ProductName += CurrentProductModel.Id;
             else
                 printSettings.ProductName += _appLanguagesService.ProductTextConverter.GetString("Products",

@@ -19,5 +19,14 @@ namespace JALNENIX.Modules.User.ViewModels
                 OnPropertyChanged(PropertyTokens.TemplateLayoutModelValue);
             }
         }
+
+        /// <summary>
+        /// The edited template is changed in place, so the overlay gets a new pixel copy each
+        /// time; the same instance again would raise no change.
+        /// </summary>
+        public void UpdateTemplate(TemplateLayoutModel model)
+        {
+            TemplateLayoutModelValue = model.ConvertToPixels();
+        }
     }
 }

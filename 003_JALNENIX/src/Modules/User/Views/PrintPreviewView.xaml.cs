@@ -2,8 +2,6 @@ using System.Drawing.Printing;
 using System.Windows;
 using System.Windows.Controls;
 using JALNENIX.Interfaces;
-using JALNENIX.Interfaces.Models;
-using JALNENIX.Interfaces.Services;
 using JALNENIX.Services.Extensions;
 
 namespace JALNENIX.Modules.User.Views

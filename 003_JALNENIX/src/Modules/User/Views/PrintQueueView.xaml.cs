@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Prism.Regions;
 using JALNENIX.Interfaces;
-using JALNENIX.Interfaces.Events;
 using JALNENIX.Modules.User.Models;
 using JALNENIX.Services.Extensions;
 

@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using JALNENIX.Interfaces;
-using JALNENIX.Interfaces.Models;
-using JALNENIX.Interfaces.Services;
-using JALNENIX.Modules.User.Enums;
 using JALNENIX.Services.Extensions;
 
 namespace JALNENIX.Modules.User.Views

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Prism.Regions;
-using JALNENIX.Interfaces.Services;
 using JALNENIX.Modules.User.Models;
 
 namespace JALNENIX.Modules.User.Views
