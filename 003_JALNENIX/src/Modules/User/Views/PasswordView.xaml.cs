@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Prism.Regions;
-using JALNENIX.Interfaces.Events;
 using JALNENIX.Services.Extensions;
 
 namespace JALNENIX.Modules.User.Views
