@@ -1,16 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
+using System.Collections.ObjectModel;
+using System.Drawing;
+using System.Threading.Tasks;
 using System.Threading;
 using JALNENIX.Infrastructure.PubSubEvents;
 using JALNENIX.Modules.User.Models;
 using JALNENIX.Modules.User.Services;
 using JALNENIX.Modules.User.ViewModels;
+using JALNENIX.Tests.Program.Services;
 using JALNENIX.Services.AppLanguages;
 using JALNENIX.Services.Extensions;
 using JALNENIX.Services.Logging;
 using JALNENIX.Services.Products;
+using JALNENIX.Services.Products.Models;
 using Newtonsoft.Json;
 using Prism.Events;
 using Xunit;
@@ -21,10 +25,9 @@ namespace JALNENIX.Tests.Program.Settings
     /// The settings screen on the program's own settings and language services; the user service,
     /// which needs WPF, is a recorder of the hooks called.
     /// </summary>
-    [Collection("Settings.json")]
-    public class SettingsViewModelTests : IDisposable
+    public class SettingsViewModelTests : ProgramFilesTest
     {
-        private readonly string _file = "./Res/Settings.json".GetResourceFilePath();
+        private readonly string _file = Res("Settings.json");
         private readonly List<string> _userServiceCalls = new List<string>();
         private readonly EventAggregator _eventAggregator = new EventAggregator();
         private readonly AppLanguagesService _appLanguagesService = new AppLanguagesService(null);
@@ -33,15 +36,11 @@ namespace JALNENIX.Tests.Program.Settings
 
         public SettingsViewModelTests()
         {
-            File.Delete(_file.GetBackupFile());
-            File.WriteAllText(_file, JsonConvert.SerializeObject(new SettingsModel { LanguageName = "en-US", PrintCopies = 1, ProductId = "Passport.UnitedStates" }));
+            WriteRes("Settings.json", JsonConvert.SerializeObject(new SettingsModel { LanguageName = "en-US", PrintCopies = 1, ProductId = "Passport.UnitedStates" }));
             _appLanguagesService.SetCurrentLanguage("en-US");
             _settingsService = new SettingsService(null, new NLogLogger());
 
-            IUserService userService = DispatchProxy.Create<IUserService, UserServiceRecorder>();
-            ((UserServiceRecorder)(object)userService).Calls = _userServiceCalls;
-
-            _viewModel = new SettingsViewModel(null, _eventAggregator, _settingsService, userService, _appLanguagesService, new ProductService());
+            _viewModel = new SettingsViewModel(null, _eventAggregator, _settingsService, new UserServiceRecorder { Calls = _userServiceCalls }, _appLanguagesService, new ProductService());
             _viewModel.OnNavigatedTo(null);
         }
 
@@ -79,27 +78,49 @@ namespace JALNENIX.Tests.Program.Settings
             Assert.Equal(3, _settingsService.SettingsModelValue.PrintCopies);
         }
 
-        public void Dispose()
-        {
-            // SaveSettings refreshes the backup in the background: both files go once it is there.
-            string backup = _file.GetBackupFile();
-            for (int i = 0; i < 50 && !File.Exists(backup); i++)
-            {
-                Thread.Sleep(100);
-            }
-            File.Delete(_file);
-            File.Delete(backup);
-        }
-
-        public class UserServiceRecorder : DispatchProxy
+        /// <summary>
+        /// Records the hooks the settings screen calls; nothing else is reached.
+        /// </summary>
+        private class UserServiceRecorder : IUserService
         {
             public List<string> Calls { get; set; }
 
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                Calls.Add(targetMethod.Name);
-                return null;
-            }
+            public void UpdateQty() => Calls.Add(nameof(UpdateQty));
+            public void UpdateBiometrics() => Calls.Add(nameof(UpdateBiometrics));
+            public void UpdateEzShare() => Calls.Add(nameof(UpdateEzShare));
+            public void UpdateUserPhotoImageProcessingSettingsAsync() => Calls.Add(nameof(UpdateUserPhotoImageProcessingSettingsAsync));
+
+            public bool IsCameraConnected => throw new NotImplementedException();
+            public string AppVersion => throw new NotImplementedException();
+            public string Ssid => throw new NotImplementedException();
+            public bool HasUserPhotos => throw new NotImplementedException();
+            public ProductModel CurrentProductModel { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+            public SettingsModel SettingsModelValue => throw new NotImplementedException();
+            public ObservableCollection<UserPhotoModel> UserPhotos => throw new NotImplementedException();
+            public PrinterStatusModel PrinterStatusModelValue { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+            public ObservableCollection<UserPhotoModel> UserPhotoModelsPrinting => throw new NotImplementedException();
+            public Dictionary<PrintStatus, List<PrintQueueModel>> PrintQueueModels => throw new NotImplementedException();
+            public bool IsImageSelectionActive { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
+            public void RefreshSSID() => throw new NotImplementedException();
+            public void StartFlashAirService() => throw new NotImplementedException();
+            public void StopFlashAirService() => throw new NotImplementedException();
+            public void StartDriveMonitorService() => throw new NotImplementedException();
+            public void StopDriveMonitorService() => throw new NotImplementedException();
+            public string UsbDetected() => throw new NotImplementedException();
+            public bool CopyToUsb(string drive, UserPhotoModel userPhotoModel) => throw new NotImplementedException();
+            public void Print(UserPhotoModel userPhotoModel) => throw new NotImplementedException();
+            public Task<bool> ProcessUserPhotoAsync(UserPhotoModel model, bool processBiometrics) => throw new NotImplementedException();
+            public Bitmap GetFinalPrintImage(UserPhotoModel userPhotoModel) => throw new NotImplementedException();
+            public void DeleteUserPhoto(UserPhotoModel userPhoto) => throw new NotImplementedException();
+            public void ClearImageQueue() => throw new NotImplementedException();
+            public void DeleteDownloadedImages() => throw new NotImplementedException();
+            public void LoadSessionImages() => throw new NotImplementedException();
+            public TemplateLayoutModel GetCurrentTemplate() => throw new NotImplementedException();
+            public void DisplayNotification(string text) => throw new NotImplementedException();
+            public Task<HardwareInfoModel> GetHardwareInfo() => throw new NotImplementedException();
+            public void TestPrint() => throw new NotImplementedException();
+            public UserPhotoModel GetUserPhotoModelByObjectId(Guid objectId) => throw new NotImplementedException();
+            public void Dispose() => throw new NotImplementedException();
         }
     }
 }
