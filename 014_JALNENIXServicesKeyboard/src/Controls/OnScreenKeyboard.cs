@@ -51,6 +51,9 @@ namespace JALNENIX.Services.Keyboard.Controls
                 Padding = new Thickness(6),
                 Child = rows
             };
+
+            // A popup outlives the view that holds it: it closes with that view.
+            Unloaded += (s, e) => IsOpen = false;
         }
 
         private static Button CreateKey(string text, double width, RoutedEventHandler click)
