@@ -137,7 +137,7 @@ namespace JALNENIX.Modules.User.Services
                 Id = model.Name,
                 ProductTypeValue = ProductType.Custom,
                 Copies = 1,
-                IconFile = "./Res/Images/CustomTemplate.png"
+                IconFile = "./Res/Images/CustomTemplate.png".GetResourceFilePath()
             };
 
             productModel.BiometricsLayoutValue = new BiometricsLayout
