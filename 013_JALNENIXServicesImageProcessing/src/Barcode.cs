@@ -93,7 +93,7 @@ namespace JALNENIX.Services.ImageProcessing
         /// The UPC/EAN check digit of a digit string: 3 × the digits in odd places from the
         /// right plus the others, up to the next multiple of 10.
         /// </summary>
-        public static int CheckDigit(string digits)
+        private static int CheckDigit(string digits)
         {
             var sum = 0;
             for (var i = 0; i < digits.Length; i++)

@@ -11,14 +11,6 @@ namespace JALNENIX.Tests.ImageProcessing
             return new string(modules.Select(x => x ? '1' : '0').ToArray());
         }
 
-        [Theory]
-        [InlineData("03600029145", 2)]
-        [InlineData("400638133393", 1)]
-        public void Check_digit(string digits, int expected)
-        {
-            Assert.Equal(expected, Barcode.CheckDigit(digits));
-        }
-
         [Fact]
         public void Upc11_adds_the_check_digit_and_encodes_95_modules()
         {
@@ -49,6 +41,8 @@ namespace JALNENIX.Tests.ImageProcessing
 
             Assert.Equal(57, modules.Length);
             Assert.Equal("10011110100" + "1100011101011", Bits(modules).Substring(33));
+            // Every symbol is 11 modules wide, the stop 13.
+            Assert.Equal(11 * 97 + 13, Barcode.Encode("Code128", " !\"#$%&'()*+,-./0123456789:;<=>?@ABCDEFGHIJKLMNOPQRSTUVWXYZ[\\]^_`abcdefghijklmnopqrstuvwxyz{|}~", out _).Length);
         }
 
         [Fact]
@@ -59,15 +53,8 @@ namespace JALNENIX.Tests.ImageProcessing
             Assert.Equal(4 * 15 + 3, modules.Length);
             Assert.Equal("100010111011101", Bits(modules).Substring(0, 15));
             Assert.Equal("100010111011101", Bits(modules).Substring(48));
-        }
-
-        [Theory]
-        // Every Code 128 symbol is 11 modules and stop 13; every Code 39 character 15 plus a gap.
-        [InlineData("Code128", " !\"#$%&'()*+,-./0123456789:;<=>?@ABCDEFGHIJKLMNOPQRSTUVWXYZ[\\]^_`abcdefghijklmnopqrstuvwxyz{|}~", 11 * 97 + 13)]
-        [InlineData("Code39", "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ-. $/+%", 45 * 16 - 1)]
-        public void Every_character_has_its_full_width(string type, string value, int expected)
-        {
-            Assert.Equal(expected, Barcode.Encode(type, value, out _).Length);
+            // Every character is 15 modules wide plus a gap.
+            Assert.Equal(45 * 16 - 1, Barcode.Encode("Code39", "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ-. $/+%", out _).Length);
         }
 
         [Theory]

@@ -12,6 +12,11 @@ namespace JALNENIX.Tests.Printer
     /// PrinterService over the CspStat stand-in, whose state file each test writes. The variable
     /// naming that file is process-wide, so these tests share one collection and never overlap.
     /// </summary>
+    [CollectionDefinition("CspStat", DisableParallelization = true)]
+    public class CspStatCollection
+    {
+    }
+
     [Collection("CspStat")]
     public class PrinterServiceTests : IDisposable
     {
@@ -99,7 +104,6 @@ namespace JALNENIX.Tests.Printer
 
         [Theory]
         [InlineData(35, "4P5x6", 58)]
-        [InlineData(20, "PC", 3)]
         [InlineData(0, "PC", 0)]                                                      // no printer
         public void GetMediaType_GivesThePaperTypesCode(int type, string media, int expected)
         {

@@ -19,8 +19,8 @@ namespace JALNENIX.Tests.Version
             };
             using var process = Process.Start(startInfo);
             string output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
 
+            Assert.True(process.WaitForExit(10000));
             Assert.Equal("Error", output.Trim());
         }
     }

@@ -32,7 +32,7 @@ namespace JALNENIX.Tests.WifiCards
         public async Task OnePass_CopiesThePrintOrderAndDownloadsTheOrderedPictures()
         {
             AddCardFile("MISC/AUTPRINT.MRK", "[HDR]\r\nGEN REV = 01.10\r\nGEN CRT = \"CAMERA\" -01.00\r\nGEN DTM = 2021:03:15:22:37:10\r\n"
-                + Job("../DCIM/100CANON/..\\IMG_0003.JPG") + Job("../DCIM/100CANON/IMG_0001.JPG") + Job("../DCIM/100CANON/IMG_0002.JPG"));
+                + Job("../DCIM/100CANON/..\\IMG_0003.JPG") + Job("../DCIM/100CANON/IMG_0002.JPG") + Job("../DCIM/100CANON/IMG_0001.JPG"));
             AddCardFile("DCIM/100CANON/IMG_0001.JPG", "card 1");
             AddCardFile("DCIM/100CANON/IMG_0002.JPG", "card 2");
             AddCardFile("DCIM/100CANON/IMG_0003.JPG", "card 3");

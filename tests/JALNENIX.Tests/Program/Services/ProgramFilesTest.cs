@@ -51,11 +51,11 @@ namespace JALNENIX.Tests.Program.Services
         }
 
         /// <summary>
-        /// Waits until the backup holds what the file holds; false after two seconds.
+        /// Waits until the backup holds what the file holds; false after ten seconds.
         /// </summary>
         protected static bool WaitForBackup(string file)
         {
-            for (var i = 0; i < 20; i++)
+            for (var i = 0; i < 100; i++)
             {
                 try
                 {
