@@ -1,9 +1,11 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Drawing;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
 using JALNENIX.Infrastructure.PubSubEvents;
+using JALNENIX.Interfaces;
 using JALNENIX.Modules.User.Models;
 
 namespace JALNENIX.Modules.User.Services
@@ -35,6 +37,8 @@ namespace JALNENIX.Modules.User.Services
                     settings.OriginalImageWidth = size.Width;
                     settings.OriginalImageHeight = size.Height;
                     int width = (int)settings.Width, height = (int)settings.Height;
+                    // A photo reprocessed before its first pass has no crop yet.
+                    processBiometrics |= settings.CroppedRectangle.IsEmpty;
 
                     if (processBiometrics && model.PrintImage)
                     {
@@ -46,6 +50,7 @@ namespace JALNENIX.Modules.User.Services
                             (size.Height - cropHeight) / 2, cropWidth, cropHeight);
                         model.InitTransformMatrix();
                         model.PhotoOverlaySettings.ShowOverlay = false;
+                        settings.BiometricResults = new ObservableCollection<IBiometricResult>();
                     }
                     else if (processBiometrics && !await ProcessBiometrics(model))
                     {
@@ -64,17 +69,24 @@ namespace JALNENIX.Modules.User.Services
                     var finalFile = Path.Combine(_sessionImageService.FinalDir.FullName, name);
 
                     if (!await _imageProcessing.CreateFinalImage(settings.OriginalFile, originalCroppedFile, width, height,
-                            model.UserMatrix) ||
-                        !await _imageProcessing.CreatePreProcessedImage(settings.OriginalFile, preProcessedFile,
-                            settings.TonalAdjustment, settings.BrightnessContrast, model.PrintImage ? 0 : settings.Rgb,
-                            settings.BlackAndWhite))
+                            model.UserMatrix))
                         return false;
                     settings.OriginalCroppedFile = originalCroppedFile;
-                    settings.PreProcessedFile = preProcessedFile;
+
+                    // An edited photo keeps the pre-processed file the editor left, which its preview
+                    // started from.
+                    if (!model.IsEdited || !File.Exists(settings.PreProcessedFile))
+                    {
+                        if (!await _imageProcessing.CreatePreProcessedImage(settings.OriginalFile, preProcessedFile,
+                                settings.TonalAdjustment, settings.BrightnessContrast, model.PrintImage ? 0 : settings.Rgb,
+                                settings.BlackAndWhite))
+                            return false;
+                        settings.PreProcessedFile = preProcessedFile;
+                    }
                     _eventAggregator.GetEvent<UserPhotoEditableEvent>().Publish(Tuple.Create(model.ObjectId, true));
 
                     // AdjustColors faults when it fails, which the catch below reports.
-                    File.Copy(preProcessedFile, userEditedFile, true);
+                    File.Copy(settings.PreProcessedFile, userEditedFile, true);
                     await _imageProcessing.AdjustColors(userEditedFile, settings.ColorAdjustmentsModel, settings.BlackAndWhite);
                     settings.UserEditedFile = userEditedFile;
 
