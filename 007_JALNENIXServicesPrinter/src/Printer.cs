@@ -146,6 +146,11 @@ namespace JALNENIX.Services.Printer
             {
                 return PrinterStatus.STATUS_OFFLINE;
             }
+            // Media with no print size is not printed on.
+            if (!_printSizes.ContainsKey(ToPaperType(ReadText(GetMedia, port))))
+            {
+                return PrinterStatus.STATUS_PAPERERROR;
+            }
 
             // The top bit only flags an error; the group and state bits below it tell which.
             int code = Call(() => GetStatus(port), 0) & 0x7FFFFFFF;

@@ -15,8 +15,6 @@ namespace JALNENIX.Interfaces
         string PreProcessedFile { get; set; }
         string UserEditedFile { get; set; }
         string FinalFile { get; set; }
-        BitmapSource OriginalBitmapSource { get; set; }
-        BitmapSource CurrentBitmapSource { get; set; }
         BitmapSource PreviewBitmapSource { get; set; }
         BitmapSource CertificationBitmapSource { get; set; }
         ObservableCollection<IBiometricResult> BiometricResults { get; set; }

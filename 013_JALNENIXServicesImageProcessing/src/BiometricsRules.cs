@@ -23,12 +23,11 @@ namespace JALNENIX.Services.ImageProcessing
     }
 
     /// <summary>
-    /// The outcome of a photo's analysis: the face found, the crop rectangle in source pixels
-    /// (the product's aspect) and the checks; Status is the worst check status.
+    /// The outcome of a photo's analysis: the crop rectangle in source pixels (the product's
+    /// aspect) and the checks; Status is the worst check status.
     /// </summary>
     public class BiometricsAnalysis
     {
-        public Rectangle Face { get; set; }
         public Rectangle CropRectangle { get; set; }
         public List<BiometricsCheck> Results { get; set; }
         public int Status => Results.Max(x => x.Status);
@@ -97,7 +96,6 @@ namespace JALNENIX.Services.ImageProcessing
 
             return new BiometricsAnalysis
             {
-                Face = face,
                 CropRectangle = crop,
                 Results = new List<BiometricsCheck>
                 {

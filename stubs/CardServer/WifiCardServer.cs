@@ -2,15 +2,14 @@
 // server on 127.0.0.1 that serves a folder holding the card's files through the requests the
 // kiosk makes of either card.
 //   FlashAir: /command.cgi?op=100&DIR=<dir> (lines "dir,name,size,attr,date,time" with FAT date
-//             and time), op=140 (free/total sectors,sector size), op=110 (APPMODE of
-//             SD_WLAN/CONFIG, 4 when unset), /upload.cgi?DEL=<path>, and any file by its path.
+//             and time), op=140 (free/total sectors,sector size), /upload.cgi?DEL=<path>, and
+//             any file by its path.
 //   ezShare:  /download?file=<path with \>, /download?fname=<name>&fdir=<DCIM subfolder>&folderFlag=0,
 //             /dir?dir=A:\<path> (a listing page: one line per entry, "yyyy-MM-dd HH:mm:ss size"
 //             then a link to the folder's listing or to the file).
 using System;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -96,12 +95,6 @@ namespace CardServer
                 case "/command.cgi" when query["op"] == "140":
                     var drive = new DriveInfo(_root.FullName);
                     WriteText(response, $"{drive.AvailableFreeSpace / 512}/{drive.TotalSize / 512},512");
-                    break;
-                case "/command.cgi" when query["op"] == "110":
-                    var config = Find("SD_WLAN/CONFIG");
-                    var mode = config == null ? null : File.ReadAllLines(config.FullName)
-                        .Where(l => l.StartsWith("APPMODE=")).Select(l => l.Substring(8)).FirstOrDefault();
-                    WriteText(response, mode ?? "4");
                     break;
                 case "/upload.cgi" when query["DEL"] != null:
                     var delete = Find(query["DEL"]);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using IXVONO.I18N.Models;
 using JALNENIX.Services.AppLanguages;
@@ -31,6 +32,24 @@ namespace JALNENIX.Tests.Languages
             Assert.Equal("en-US", _service.SupportedLangs.Selected.CultureInfo.Name);
             Assert.Single(_service.SupportedLangs.Languages, x => x.Selected);
             Assert.Equal("en-US", _service.CurrentAppSupportedLang.LanguageName);
+        }
+
+        [Fact]
+        public void SetCurrentLanguage_ThreadCulturesFollowTheSelectedLanguage()
+        {
+            try
+            {
+                _service.SetCurrentLanguage("fr-CA");
+
+                Assert.Equal(("fr-CA", "fr-CA", "fr-CA"),
+                    (CultureInfo.CurrentCulture.Name, CultureInfo.DefaultThreadCurrentCulture.Name, CultureInfo.DefaultThreadCurrentUICulture.Name));
+                // A number shown in the selected language ("1,5") reads back with the thread culture.
+                Assert.Equal(1.5, double.Parse(1.5.ToString(_service.CurrentAppSupportedLang.CultureInfo)));
+            }
+            finally
+            {
+                _service.SetCurrentLanguage("en-US");
+            }
         }
 
         [Fact]

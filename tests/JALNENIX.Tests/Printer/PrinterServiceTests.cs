@@ -91,6 +91,16 @@ namespace JALNENIX.Tests.Printer
                 (printerModel.Status, printerModel.StatusText, printerModel.PrintsRemaining, printerModel.PrinterType));
         }
 
+        [Theory]
+        [InlineData("PC", true)]
+        [InlineData("8X10", false)]                                                   // media the program does not print on
+        public void IsPrinterReady_OnlyWithMediaItPrintsOn(string media, bool expected)
+        {
+            WriteState(20, 0x10001u, 30, media);
+
+            Assert.Equal(expected, _printerService.IsPrinterReady());
+        }
+
         [Fact]
         public void GetPrinterInfo_FillsStatusAndMediaRemaining()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using IXVONO.I18N.Models;
 
@@ -8,7 +9,8 @@ namespace IXVONO.I18N
 {
     /// <summary>
     /// The languages the texts can be shown in. Setting an item's Selected flag makes it the
-    /// selected language: the other flags are cleared and LanguageChanged is raised.
+    /// selected language: the other flags are cleared, the current and default thread cultures
+    /// follow it and LanguageChanged is raised.
     /// </summary>
     public class SupportedLangs
     {
@@ -46,6 +48,8 @@ namespace IXVONO.I18N
             {
                 other.Selected = false;
             }
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = lang.CultureInfo;
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = lang.CultureInfo;
             LanguageChanged?.Invoke(lang);
         }
     }

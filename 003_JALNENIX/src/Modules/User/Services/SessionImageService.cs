@@ -34,6 +34,9 @@ namespace JALNENIX.Modules.User.Services
         private readonly object _lockObj = new object();
         private readonly object _lockEzShare = new object();
 
+        private readonly FileSystemWatcher _watcher;
+        private readonly FileSystemWatcher _ezShareWatcher;
+
         public SessionImageService(IUserSettingsService userSettingsService, ISettingsService iSettingsService, IImageProcessing imageProcessing)
         {
             _userSettingsService = userSettingsService;
@@ -141,14 +144,14 @@ namespace JALNENIX.Modules.User.Services
                     LoadImage(file);
             }
 
-            var watcher = new FileSystemWatcher
+            _watcher = new FileSystemWatcher
             {
                 Path = SessionDir.FullName,
                 IncludeSubdirectories = true
             };
-            watcher.Created += WatcherOnCreated;
-            watcher.Deleted += WatcherOnDeleted;
-            watcher.EnableRaisingEvents = true;
+            _watcher.Created += WatcherOnCreated;
+            _watcher.Deleted += WatcherOnDeleted;
+            _watcher.EnableRaisingEvents = true;
 
             // EzShareDir
             BindingOperations.EnableCollectionSynchronization((IEnumerable)EzShareImageFiles, _lockEzShare);
@@ -159,14 +162,14 @@ namespace JALNENIX.Modules.User.Services
                 EzShareImageFiles.Add(fileName);
             }
 
-            var ezShareWatcher = new FileSystemWatcher
+            _ezShareWatcher = new FileSystemWatcher
             {
                 Path = _ezShareDirectory,
                 IncludeSubdirectories = true
             };
-            ezShareWatcher.Created += EzShareWatcherOnCreated;
-            ezShareWatcher.Deleted += EzShareWatcherOnDeleted;
-            ezShareWatcher.EnableRaisingEvents = true;
+            _ezShareWatcher.Created += EzShareWatcherOnCreated;
+            _ezShareWatcher.Deleted += EzShareWatcherOnDeleted;
+            _ezShareWatcher.EnableRaisingEvents = true;
         }
 
         private void WatcherOnDeleted(object sender, FileSystemEventArgs e)

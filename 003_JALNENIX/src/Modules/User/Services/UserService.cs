@@ -705,8 +705,8 @@ namespace JALNENIX.Modules.User.Services
 
         private async Task ProcessUserPhotoQueue()
         {
-            // The loop ends only when the writer completes; a failed ProcessUserPhotoAsync ends
-            // the loop and later photos are not processed.
+            // The loop ends only when the writer completes; a failed ProcessUserPhotoAsync answers
+            // false and the loop goes on with the next photo.
             while (await _channelUserPhotos.Reader.WaitToReadAsync())
             {
                 var userPhotoModel = await _channelUserPhotos.Reader.ReadAsync();

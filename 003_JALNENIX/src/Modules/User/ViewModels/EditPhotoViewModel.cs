@@ -617,10 +617,9 @@ namespace JALNENIX.Modules.User.ViewModels
         private void SaveUserPhotoAsync(Action callback)
         {
             var task = _userService.ProcessUserPhotoAsync(CurrentUserPhotoModel, false);
-            // Blocks this worker thread until processing ends; success and failure are told apart
-            // by IsCompletedSuccessfully.
+            // Blocks this worker thread until processing ends; processing that fails answers false.
             task.Wait();
-            if (task.IsCompletedSuccessfully)
+            if (task.IsCompletedSuccessfully && task.Result)
             {
                 callback();
             }
