@@ -150,9 +150,11 @@ namespace JALNENIX.Services.Printer
                 bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.ReadWrite, bitmap.PixelFormat);
 
                 // Source and destination share Scan0 and stride, so the pixels are overwritten in
-                // place; each pixel is read as a 3-byte triplet.
-                TranslateBitmapBits(transform, bitmapData.Scan0, BMFORMAT.BM_RGBTRIPLETS, (uint)bitmapData.Width, (uint)bitmapData.Height, (uint)bitmapData.Stride,
-                    bitmapData.Scan0, BMFORMAT.BM_RGBTRIPLETS, (uint)bitmapData.Stride, null, 0);
+                // place; a 32-bit pixel is read as a 4-byte quad whose top byte is not a colour, any
+                // other as a 3-byte triplet.
+                BMFORMAT format = Image.GetPixelFormatSize(bitmapData.PixelFormat) == 32 ? BMFORMAT.BM_xRGBQUADS : BMFORMAT.BM_RGBTRIPLETS;
+                TranslateBitmapBits(transform, bitmapData.Scan0, format, (uint)bitmapData.Width, (uint)bitmapData.Height, (uint)bitmapData.Stride,
+                    bitmapData.Scan0, format, (uint)bitmapData.Stride, null, 0);
 
                 // Unlocking writes the translated pixels back into the bitmap.
                 bitmap.UnlockBits(bitmapData);

@@ -263,7 +263,8 @@ namespace JALNENIX.Services.Printer
                 return;
             }
 
-            // ICMHelper reads the pixels as 3-byte triplets, so other formats are converted first.
+            // ICMHelper is handed 24-bit pixels, which it reads as 3-byte triplets, so other formats
+            // are converted first.
             Bitmap page = bitmap.PixelFormat == PixelFormat.Format24bppRgb ? bitmap : bitmap.Clone(new Rectangle(0, 0, bitmap.Width, bitmap.Height), PixelFormat.Format24bppRgb);
             new ICMHelper().ApplyIcm(ref page, GetIcmFile());
 
