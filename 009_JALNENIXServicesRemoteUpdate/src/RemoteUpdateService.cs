@@ -28,6 +28,7 @@ namespace JALNENIX.Services.RemoteUpdate
         private readonly RemoteUpdateModel _remoteUpdateModel;
 
         private string _downloadUrl;
+        private string _downloadFile;
         private Action _downloadCompletedCallback;
         private CancellationTokenSource _tokenSource;
         #endregion
@@ -74,6 +75,7 @@ namespace JALNENIX.Services.RemoteUpdate
                 return false;
             }
             _downloadCompletedCallback = downloadCompletedCallback;
+            _downloadFile = filename;
             try
             {
                 _tokenSource?.Dispose();
@@ -114,6 +116,14 @@ namespace JALNENIX.Services.RemoteUpdate
         {
             if (!e.Cancelled)
             {
+                // The download runs in the background, so a failure is only seen here: it is logged and
+                // the partial file removed, so the callback finds no installer.
+                if (e.Error != null)
+                {
+                    _loggerFacade.Error(e.Error, $"RemoteUpdate::{nameof(Download)}() exception {_downloadUrl}");
+                    if (File.Exists(_downloadFile))
+                        File.Delete(_downloadFile);
+                }
                 _downloadCompletedCallback?.Invoke();
             }
         }

@@ -74,6 +74,23 @@ namespace JALNENIX.Tests.RemoteUpdate
             Assert.Equal("installer 2.1.0.5", File.ReadAllText(target));
         }
 
+        [Fact]
+        public async Task Download_ServerAnswersError_LeavesNoFileWhenTheCallbackRuns()
+        {
+            var service = CreateService(ApiKey);
+            string target = Path.Combine(_folder, "IDWWindows_2.1.0.5_0.msi");
+            bool fileAtCallback = true;
+            using (var completed = new ManualResetEventSlim())
+            {
+                Assert.Equal("2.1.0.5", await service.GetLatestVersion());
+                // The installer is gone by the time it is fetched, so the server answers 404.
+                File.Delete(Path.Combine(_folder, "IDWWindows_2.1.0.5.msi"));
+                Assert.True(service.Download(target, () => { fileAtCallback = File.Exists(target); completed.Set(); }));
+                Assert.True(completed.Wait(TimeSpan.FromSeconds(30)));
+            }
+            Assert.False(fileAtCallback);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
