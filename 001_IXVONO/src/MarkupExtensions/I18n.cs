@@ -77,15 +77,21 @@ namespace MarkupExtensions
             try
             {
                 var targetService = serviceProvider.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget;
-                if (targetService == null) return serviceProvider;
+                if (targetService == null) return this;
 
                 // A Run is not a FrameworkElement, so its parent element hosts the event
                 // subscriptions and supplies the DataContext.
                 if (targetService.TargetObject is Run run) TargetControl = run.Parent as FrameworkElement;
                 if (TargetControl == null) TargetControl = targetService.TargetObject as FrameworkElement;     
                 // Targets that are neither a FrameworkElement nor a Run inside one get no
-                // subscriptions and no binding.
-                if (TargetControl == null) return serviceProvider;
+                // subscriptions and no binding: a style setter or shared template gets this
+                // extension back, to be provided again for each element; any other object (such as
+                // a Run not yet in its parent) gets the current text.
+                if (TargetControl == null) return targetService.TargetObject is DependencyObject ? Value : this;
+                // The property the extension is set on (a TextBlock's text, a tooltip, a Run's text)
+                // is the one fixed and bound again when the control unloads and loads.
+                _targetRun = targetService.TargetObject as Run;
+                _targetProperty = targetService.TargetProperty as DependencyProperty;
 
                 TargetControl.Unloaded += TargetControl_Unloaded;
                 TargetControl.DataContextChanged += OnDataContextChanged;
@@ -108,7 +114,7 @@ namespace MarkupExtensions
                         if (i > 0)
                         {
                             // If an intermediate value is null, this throws. The outer catch then
-                            // logs it and returns serviceProvider instead of a binding.
+                            // logs it and returns the current text instead of a binding.
                             _propertyHost = _propertyInfo.GetValue(_propertyHost);
                             _propertyInfo = _propertyHost.GetType().GetProperty(s);
                             _targetPropertyChanged = _propertyHost as INotifyPropertyChanged;
@@ -154,12 +160,14 @@ namespace MarkupExtensions
             catch (Exception ex)
             {
                 log.Error(ex, "I18nBaseExtension: ");
-                return serviceProvider;
+                return Value;
             }
         }
 
         protected virtual void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // A key that is not a property is looked up as written, whatever the context.
+            if (!KeyIsProperty) return;
             // The old source is detached first, so it no longer triggers refreshes after the
             // context has moved on.
             if (_targetPropertyChanged != null) _targetPropertyChanged.PropertyChanged -= OnTargetPropertyChanged;
@@ -201,9 +209,9 @@ namespace MarkupExtensions
         protected virtual void OnTargetPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // This is a suffix match on the path. For "Order.Name", any change named "Name" on the
-            // observed object refreshes. An empty property name, meaning all properties changed,
-            // also matches.
-            if (Key != null && Key.Path.EndsWith(e.PropertyName))
+            // observed object refreshes. A null or empty property name, meaning all properties
+            // changed, also matches.
+            if (Key != null && (string.IsNullOrEmpty(e.PropertyName) || Key.Path.EndsWith(e.PropertyName)))
             {
                 OnPropertyChanged("Value");
             }
@@ -216,17 +224,16 @@ namespace MarkupExtensions
         protected virtual void TargetControl_Unloaded(object sender, RoutedEventArgs e)
         {
             FrameworkElement sen = sender as FrameworkElement;
-            DependencyProperty dependencyProperty = null;
-            // The type check uses TargetControl, but the binding is cleared on sender. In the Run
-            // case, that is the parent element.
-            if (TargetControl is TextBlock) dependencyProperty = TextBlock.TextProperty;
-            else if (TargetControl is ContentControl) dependencyProperty = ContentControl.ContentProperty;
+            DependencyProperty dependencyProperty = _targetProperty;
+            // The binding is cleared on the property the extension is set on: the Run's own text
+            // in the Run case (sender is then its parent), else that property of sender.
+            DependencyObject target = (DependencyObject)_targetRun ?? sen;
 
             if (dependencyProperty != null) {  
-                BindingOperations.ClearBinding(sen, dependencyProperty);
+                BindingOperations.ClearBinding(target, dependencyProperty);
                 // Reading Value here also records CurrentCulture. TargetControl_Loaded compares
                 // against it.
-                sen.SetValue(dependencyProperty, Value);
+                target.SetValue(dependencyProperty, Value);
             }
             else if (log != null) log.Debug("I18nBaseExtension: Unknown FrameworkElement Type");
 
@@ -244,9 +251,7 @@ namespace MarkupExtensions
         {
             FrameworkElement sen = sender as FrameworkElement;
 
-            DependencyProperty dependencyProperty = null;
-            if (TargetControl is TextBlock) dependencyProperty = TextBlock.TextProperty;
-            else if (TargetControl is ContentControl) dependencyProperty = ContentControl.ContentProperty;
+            DependencyProperty dependencyProperty = _targetProperty;
 
             if (dependencyProperty != null)
             {
@@ -255,7 +260,7 @@ namespace MarkupExtensions
                     Source = this,
                     Mode = BindingMode.OneWay,
                 };
-                sen.SetBinding(dependencyProperty, binding);
+                BindingOperations.SetBinding((DependencyObject)_targetRun ?? sen, dependencyProperty, binding);
             }
             else if (log != null) log.Debug("I18nBaseExtension: Unknown FrameworkElement Type");
 
@@ -264,7 +269,9 @@ namespace MarkupExtensions
             sen.DataContextChanged += OnDataContextChanged;
             SupportedLangs.LanguageChanged += OnLanguageChanged;
 
-            if (_targetPropertyChanged != null) _targetPropertyChanged.PropertyChanged += OnTargetPropertyChanged;
+            // A reused container may have been given a new data context while unloaded, so the
+            // path is walked again on the current one and its host observed.
+            OnDataContextChanged(sen, new DependencyPropertyChangedEventArgs(FrameworkElement.DataContextProperty, null, sen.DataContext));
 
             var culture = UseDefaultLang ? SupportedLangs.Default.CultureInfo : SupportedLangs.Selected.CultureInfo;
 
@@ -276,6 +283,8 @@ namespace MarkupExtensions
         private object _propertyHost = null;
         private PropertyInfo _propertyInfo = null;
         private INotifyPropertyChanged _targetPropertyChanged = null;
+        private Run _targetRun = null;
+        private DependencyProperty _targetProperty = null;
 
         /// <summary>
         /// Derived classes supply both of these. SupportedLangs is used in ProvideValue before any
@@ -322,7 +331,7 @@ namespace MarkupExtensions
                             // stays in the output. A null property value throws, and the outer
                             // catch turns that into the placeholder.
                             for (int i = 0; i < _propertyInfos.Length; i++)
-                                parameters[i] = _propertyInfos[i] == null ? string.Format("{{{0}}}", i) : _propertyInfos[i].GetValue(_propertyHost).ToString();
+                                parameters[i] = _propertyInfos[i] == null ? string.Format("{{{0}}}", i) : _propertyInfos[i].GetValue(_propertyHosts[i]).ToString();
                             string translation = Converter.GetString(Section, Key, CurrentCulture);
                             object[] parametersFormat = parameters;
                             return string.Format(translation, parametersFormat);
@@ -364,11 +373,13 @@ namespace MarkupExtensions
             try
             {
                 var targetService = serviceProvider.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget;
-                if (targetService == null) return serviceProvider;
+                if (targetService == null) return this;
 
                 if (targetService.TargetObject is Run run) TargetControl = run.Parent as FrameworkElement;
                 if (TargetControl == null) TargetControl = targetService.TargetObject as FrameworkElement;     
-                if (TargetControl == null) return serviceProvider;
+                if (TargetControl == null) return targetService.TargetObject is DependencyObject ? Value : this;
+                _targetRun = targetService.TargetObject as Run;
+                _targetProperty = targetService.TargetProperty as DependencyProperty;
                 
                 TargetControl.Unloaded += TargetControl_Unloaded;
                 TargetControl.DataContextChanged += OnDataContextChanged;
@@ -382,6 +393,7 @@ namespace MarkupExtensions
                     // _propertyInfos has the same indexes as _propertyPaths, so entry j feeds
                     // format argument j.
                     _propertyInfos = new PropertyInfo[_propertyPaths.Length];
+                    _propertyHosts = new object[_propertyPaths.Length];
                     for (int j = 0; j < _propertyPaths.Length; j++)
                     { 
                         string[] parts = _propertyPaths[j].Path.Split(".");
@@ -411,6 +423,8 @@ namespace MarkupExtensions
                                 _targetPropertyChanged = TargetControl.DataContext as INotifyPropertyChanged;
                             }
                         }
+                        // Each path keeps the host its last segment is read from.
+                        _propertyHosts[j] = _propertyHost;
                     }
 
                     // Only the host reached by the last path is observed. Hosts reached by earlier
@@ -429,7 +443,7 @@ namespace MarkupExtensions
             catch (Exception ex)
             {
                 log.Error(ex, "I18nFormatBaseExtension: ");
-                return serviceProvider;
+                return Value;
             }
 
         }
@@ -456,8 +470,9 @@ namespace MarkupExtensions
                     }
                     else if (e.NewValue == null)
                     {
-                        // This leaves the whole method, skipping the remaining paths and the
-                        // resubscription.
+                        // The path's previous host is kept. If it has none, this leaves the whole
+                        // method, skipping the remaining paths and the resubscription.
+                        _propertyHost = _propertyHosts[j];
                         if (_propertyHost == null) return;
                         _propertyInfos[j] = _propertyHost.GetType().GetProperty(s);
                         _targetPropertyChanged = (_propertyHost as FrameworkElement) as INotifyPropertyChanged;
@@ -469,6 +484,7 @@ namespace MarkupExtensions
                         _targetPropertyChanged = e.NewValue as INotifyPropertyChanged;
                     }
                 }
+                _propertyHosts[j] = _propertyHost;
             }
 
             if (_targetPropertyChanged != null) _targetPropertyChanged.PropertyChanged += OnTargetPropertyChanged;
@@ -481,21 +497,22 @@ namespace MarkupExtensions
         }
         protected virtual void OnTargetPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Any argument path ending with the changed property name triggers a refresh.
-            if (_propertyPaths.Any(x => x.Path.EndsWith(e.PropertyName)))
+            // Any argument path ending with the changed property name triggers a refresh, and so
+            // does a null or empty name, meaning all properties changed.
+            if (string.IsNullOrEmpty(e.PropertyName) || _propertyPaths.Any(x => x.Path.EndsWith(e.PropertyName)))
                 OnPropertyChanged("Value");
         }
         protected virtual void TargetControl_Unloaded(object sender, RoutedEventArgs e)
         {
             FrameworkElement sen = sender as FrameworkElement;
-            DependencyProperty dependencyProperty = null;
-            if (TargetControl is TextBlock) dependencyProperty = TextBlock.TextProperty;
-            else if (TargetControl is ContentControl) dependencyProperty = ContentControl.ContentProperty;
+            DependencyProperty dependencyProperty = _targetProperty;
+            // As in I18nBaseExtension, the property the extension is set on is the one fixed.
+            DependencyObject target = (DependencyObject)_targetRun ?? sen;
 
             if (dependencyProperty != null) {  
-                BindingOperations.ClearBinding(sen, dependencyProperty);
+                BindingOperations.ClearBinding(target, dependencyProperty);
                 // The current text is kept as a fixed value while the control is detached.
-                sen.SetValue(dependencyProperty, Value);
+                target.SetValue(dependencyProperty, Value);
             }
             else if (log != null) log.Debug("I18nBaseExtension: Unknown FrameworkElement Type");
 
@@ -513,16 +530,14 @@ namespace MarkupExtensions
         {
             FrameworkElement sen = sender as FrameworkElement;
 
-            DependencyProperty dependencyProperty = null;
-            if (TargetControl is TextBlock) dependencyProperty = TextBlock.TextProperty;
-            else if (TargetControl is ContentControl) dependencyProperty = ContentControl.ContentProperty;
+            DependencyProperty dependencyProperty = _targetProperty;
 
             if (dependencyProperty != null)
             {
                 Binding binding = new Binding("Value");
                 binding.Source = this;
                 binding.Mode = BindingMode.OneWay;
-                sen.SetBinding(dependencyProperty, binding);
+                BindingOperations.SetBinding((DependencyObject)_targetRun ?? sen, dependencyProperty, binding);
             }
             else if (log != null) log.Debug("I18nBaseExtension: Unknown FrameworkElement Type");
 
@@ -531,7 +546,9 @@ namespace MarkupExtensions
             sen.DataContextChanged += OnDataContextChanged;
             if (SupportedLangs != null) SupportedLangs.LanguageChanged += OnLanguageChanged;
 
-            if (_targetPropertyChanged != null) _targetPropertyChanged.PropertyChanged += OnTargetPropertyChanged;
+            // A reused container may have been given a new data context while unloaded, so the
+            // path is walked again on the current one and its host observed.
+            OnDataContextChanged(sen, new DependencyPropertyChangedEventArgs(FrameworkElement.DataContextProperty, null, sen.DataContext));
 
             var culture = UseDefaultLang ? SupportedLangs.Default.CultureInfo : SupportedLangs.Selected.CultureInfo;
             // A refresh is needed only if the language changed while unloaded, or if a data object
@@ -541,8 +558,11 @@ namespace MarkupExtensions
 
         private readonly PropertyPath[] _propertyPaths = null;
         private object _propertyHost = null;
+        private object[] _propertyHosts = null;
         private PropertyInfo[] _propertyInfos = null;
         private INotifyPropertyChanged _targetPropertyChanged = null;
+        private Run _targetRun = null;
+        private DependencyProperty _targetProperty = null;
 
         protected abstract I18NConverter Converter { get; set; }
         protected abstract SupportedLangs SupportedLangs { get; set; }
