@@ -109,7 +109,8 @@ namespace JALNENIX.Services.AppLanguages
 
         /// <summary>
         /// An unknown or disabled name keeps the current language, or uses the default if none was
-        /// chosen yet. Earlier Selected flags are not cleared.
+        /// chosen yet. Selecting a language clears the Selected flags of the others (SupportedLangs
+        /// does that).
         /// </summary>
         public void SetCurrentLanguage(string languageName)
         {
