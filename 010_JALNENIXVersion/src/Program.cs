@@ -29,6 +29,8 @@ namespace JALNENIX.Version
                 // StringData is 1-based: field 1 is the Property column, field 2 its Value. If the
                 // row is absent, Fetch returns null and this throws, landing in the catch.
                 var version = record.StringData[2];
+                Marshal.ReleaseComObject(record);
+                Marshal.ReleaseComObject(view);
                 var view2 = database.OpenView("SELECT * FROM Property WHERE Property = 'ProductName'");
                 view2.Execute();
                 record = view2.Fetch();
