@@ -84,10 +84,10 @@ namespace MarkupExtensions
                 if (targetService.TargetObject is Run run) TargetControl = run.Parent as FrameworkElement;
                 if (TargetControl == null) TargetControl = targetService.TargetObject as FrameworkElement;     
                 // Targets that are neither a FrameworkElement nor a Run inside one get no
-                // subscriptions and no binding: a style setter or shared template gets this
-                // extension back, to be provided again for each element; any other object (such as
-                // a Run not yet in its parent) gets the current text.
-                if (TargetControl == null) return targetService.TargetObject is DependencyObject ? Value : this;
+                // subscriptions and no binding: a shared template gets this extension back, to be
+                // provided again for each element; any other object (a style setter, a Run not yet
+                // in its parent) gets the current text.
+                if (TargetControl == null) return targetService.TargetObject?.GetType().FullName == "System.Windows.SharedDp" ? this : Value;
                 // The property the extension is set on (a TextBlock's text, a tooltip, a Run's text)
                 // is the one fixed and bound again when the control unloads and loads.
                 _targetRun = targetService.TargetObject as Run;
@@ -377,7 +377,7 @@ namespace MarkupExtensions
 
                 if (targetService.TargetObject is Run run) TargetControl = run.Parent as FrameworkElement;
                 if (TargetControl == null) TargetControl = targetService.TargetObject as FrameworkElement;     
-                if (TargetControl == null) return targetService.TargetObject is DependencyObject ? Value : this;
+                if (TargetControl == null) return targetService.TargetObject?.GetType().FullName == "System.Windows.SharedDp" ? this : Value;
                 _targetRun = targetService.TargetObject as Run;
                 _targetProperty = targetService.TargetProperty as DependencyProperty;
                 
