@@ -47,12 +47,19 @@ namespace JALNENIX.Modules.User.Services
                         File.WriteAllText(_filename, contents);
 
                         // Runs on a pool thread. Save returns before the backup copy exists, and
-                        // the catch below does not cover this work.
+                        // the catch below does not cover this work, so it logs its own failure.
                         Task.Run(() =>
                         {
-                            if (Load(false) != null)
+                            try
                             {
-                                File.Copy(_filename, _filename.GetBackupFile(), true);
+                                if (Load(false) != null)
+                                {
+                                    File.Copy(_filename, _filename.GetBackupFile(), true);
+                                }
+                            }
+                            catch (Exception exception)
+                            {
+                                _loggerFacade.Error($"{nameof(CustomTemplatesService)}::{nameof(Save)}() backup exception {exception}");
                             }
                         });
                     }

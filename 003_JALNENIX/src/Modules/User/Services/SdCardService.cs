@@ -39,16 +39,16 @@ namespace JALNENIX.Modules.User.Services
                 // Setting Attributes to Archive alone clears Hidden so the writer can open the
                 // file. Hidden is restored after writing.
                 var fileInfo = new FileInfo(configPath) {Attributes = FileAttributes.Archive};
-                var writer = new StreamWriter(fileInfo.FullName);
-
-                // Section headers are dropped when the file is read, so the file is written back
-                // with a single [Vendor] header.
-                writer.WriteLine("[Vendor]");
-                foreach (var config in _configs) {
-                    writer.WriteLine(config.Key + "=" + config.Value);
+                using (var writer = new StreamWriter(fileInfo.FullName))
+                {
+                    // Section headers are dropped when the file is read, so the file is written back
+                    // with a single [Vendor] header.
+                    writer.WriteLine("[Vendor]");
+                    foreach (var config in _configs) {
+                        writer.WriteLine(config.Key + "=" + config.Value);
+                    }
+                    writer.Close();
                 }
-                writer.Close();
-                writer.Dispose();
 
                 fileInfo.Attributes = FileAttributes.Hidden | FileAttributes.Archive;
 
@@ -65,9 +65,10 @@ namespace JALNENIX.Modules.User.Services
         {
             try
             {
-                // The search is recursive and only the first match is used. If nothing matches,
-                // the method returns null.
-                var files = Directory.GetFiles(drive, "Config", SearchOption.AllDirectories);
+                // The search is recursive, skips folders it may not open, and only the first match
+                // is used. If nothing matches, the method returns null.
+                var files = Directory.GetFiles(drive, "Config",
+                    new System.IO.EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true, AttributesToSkip = 0 });
                 foreach (var file in files)
                 {
                     return file;
@@ -95,9 +96,9 @@ namespace JALNENIX.Modules.User.Services
                     if (line == null || line.Contains("[")) continue;
                     try
                     {
-                        // The value is the text between the first and second '='. Lines without
-                        // '=' and duplicate keys throw here and are silently dropped.
-                        var data = line.Split('=');
+                        // The value is the text after the first '='. Lines without '=' and
+                        // duplicate keys throw here and are silently dropped.
+                        var data = line.Split('=', 2);
                         _configs.Add(data[0], data[1]);
                     }
                     catch (Exception e)
@@ -109,7 +110,9 @@ namespace JALNENIX.Modules.User.Services
             }
             catch (Exception e)
             {
+                // An unread file is not rewritten: SetSsid reports the failure.
                 _loggerFacade.Error(e, $"SdCardService::GetSettings({file}) exception");
+                throw;
             }
         }
         
@@ -203,14 +206,14 @@ namespace JALNENIX.Modules.User.Services
         {
             try
             {
-                ManagementObjectSearcher disk = new ManagementObjectSearcher($"SELECT * FROM Win32_Volume WHERE DriveLetter='{driveLetter}:'");
-                
-                foreach (ManagementObject d in disk.Get())
+                using (ManagementObjectSearcher disk = new ManagementObjectSearcher($"SELECT * FROM Win32_Volume WHERE DriveLetter='{driveLetter}:'"))
+                using (ManagementObjectCollection volumes = disk.Get())
+                foreach (ManagementObject d in volumes)
                 {
                     // Arguments follow the Win32_Volume Format order: file system, quick format,
-                    // cluster size, label, compression. The method's return code is not read, and
-                    // true is returned after the first volume.
-                    d.InvokeMethod("Format", new object[]
+                    // cluster size, label, compression. Only the first volume is formatted, and
+                    // its return code 0 means success.
+                    var result = d.InvokeMethod("Format", new object[]
                     {
                         "FAT32" /* File System Type */, 
                         true /* Quick Format */,
@@ -218,7 +221,7 @@ namespace JALNENIX.Modules.User.Services
                         "" /* Label */, 
                         false /* EnableCompression */
                     });
-                    return true;
+                    return Convert.ToUInt32(result) == 0;
                 }
             }
             catch (Exception e)

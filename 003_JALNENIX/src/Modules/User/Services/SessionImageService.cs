@@ -175,9 +175,12 @@ namespace JALNENIX.Modules.User.Services
         private void WatcherOnDeleted(object sender, FileSystemEventArgs e)
         {
             if (!IsValidImageFile(e.FullPath)) return;
-            var image = ImageFiles.FirstOrDefault(x => x.File.FullName.Equals(e.FullPath));
-            if(image != null)
-                ImageFiles.Remove(image);
+            lock (_lockObj)
+            {
+                var image = ImageFiles.FirstOrDefault(x => x.File.FullName.Equals(e.FullPath));
+                if(image != null)
+                    ImageFiles.Remove(image);
+            }
         }
 
         private void WatcherOnCreated(object sender, FileSystemEventArgs e)
@@ -186,33 +189,36 @@ namespace JALNENIX.Modules.User.Services
             // drops it only if FileExt does not list it.
             if (e.Name.Contains(".MRK")) return;
 
-            CheckFileAccess(e.FullPath);
+            if (!CheckFileAccess(e.FullPath)) return;
             LoadImage(e.FullPath);
         }
 
         private void EzShareWatcherOnDeleted(object sender, FileSystemEventArgs e)
         {
             if (!IsValidImageFile(e.FullPath)) return;
-            EzShareImageFiles.Remove(e.FullPath);
+            lock (_lockEzShare)
+                EzShareImageFiles.Remove(e.FullPath);
         }
 
         private void EzShareWatcherOnCreated(object sender, FileSystemEventArgs e)
         {
-            // GetAttributes throws if the file is already gone by the time the event is handled.
-            if (File.GetAttributes(e.FullPath).HasFlag(FileAttributes.Directory))
+            // A file already gone by the time the event is handled is dropped by CheckFileAccess.
+            if (Directory.Exists(e.FullPath))
                 return;
 
             if (e.Name.Contains(@".jpg", StringComparison.OrdinalIgnoreCase) == false)
                 return;
 
-            CheckFileAccess(e.FullPath);
-            EzShareImageFiles.Add(e.FullPath);
+            if (!CheckFileAccess(e.FullPath)) return;
+            lock (_lockEzShare)
+                EzShareImageFiles.Add(e.FullPath);
         }
 
         /// <summary>
-        /// Checks the file access. If the file is readonly it will be cleared otherwise it retries until the file can be opened
+        /// Checks the file access. If the file is readonly it will be cleared otherwise it retries until the file can be opened;
+        /// false when the file is gone.
         /// </summary>
-        private void CheckFileAccess(string filepath)
+        private bool CheckFileAccess(string filepath)
         {
             try
             {
@@ -229,9 +235,12 @@ namespace JALNENIX.Modules.User.Services
             }
             catch (Exception)
             {
+                if (!File.Exists(filepath)) return false;
                 Thread.Sleep(100);
-                CheckFileAccess(filepath);
+                return CheckFileAccess(filepath);
             }
+
+            return true;
         }
 
         private void LoadImage(string filePath)
@@ -259,7 +268,8 @@ namespace JALNENIX.Modules.User.Services
             }
             else
             {
-                ImageFiles.Add(new SessionImage(new FileInfo(newPath)));
+                lock (_lockObj)
+                    ImageFiles.Add(new SessionImage(new FileInfo(newPath)));
             }
         }
 

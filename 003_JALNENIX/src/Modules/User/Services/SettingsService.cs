@@ -24,6 +24,9 @@ namespace JALNENIX.Modules.User.Services
         /// </summary>
         private string _file = "./Res/Settings.json".GetResourceFilePath();
 
+        // Keeps a save's write apart from the background backup of the save before it.
+        private readonly object _fileLock = new object();
+
         public SettingsModel SettingsModelValue { get; set; }
 
         public SettingsService(IUserSettingsService userSettingsService, ILoggerFacade loggerFacade)
@@ -53,7 +56,8 @@ namespace JALNENIX.Modules.User.Services
                     string json = JsonConvert.SerializeObject(SettingsModelValue, Formatting.Indented);
                     if (string.IsNullOrEmpty(json) == false)
                     {
-                        File.WriteAllText(_file, json);
+                        lock (_fileLock)
+                            File.WriteAllText(_file, json);
                         
                         // The backup is refreshed in the background by re-reading the file just
                         // written; if that read fails, the old backup is kept, so a bad write
@@ -61,12 +65,15 @@ namespace JALNENIX.Modules.User.Services
                         // surrounding handler.
                         Task.Run(() =>
                         {
-                            //Backup is a copy of the last known good settings.
-                            SettingsModel data = Load(false);
-                            if (data != null)
+                            lock (_fileLock)
                             {
-                                // Overwrites any existing backup.
-                                File.Copy(_file, _file.GetBackupFile(), true);
+                                //Backup is a copy of the last known good settings.
+                                SettingsModel data = Load(false);
+                                if (data != null)
+                                {
+                                    // Overwrites any existing backup.
+                                    File.Copy(_file, _file.GetBackupFile(), true);
+                                }
                             }
                         });
                     }

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Management;
@@ -354,11 +355,13 @@ namespace JALNENIX.Modules.User.Services
                 {
                     // When deferred photos wait, the last photo in UserPhotos is swapped out for
                     // the oldest deferred one; it is only removed when CanDeleteImage allows it,
-                    // otherwise the swap waits for a later tick.
-                    var newestPhoto = UserPhotos.Last();
-                    if (newestPhoto != null && newestPhoto.CanDeleteImage())
+                    // otherwise the swap waits for a later tick. Below the cap, e.g. after the
+                    // nightly clear, the deferred photo is surfaced without a swap.
+                    var newestPhoto = UserPhotos.LastOrDefault();
+                    if (UserPhotos.Count < _maxNumberImages || (newestPhoto != null && newestPhoto.CanDeleteImage()))
                     {
-                        DeleteUserPhoto(newestPhoto);
+                        if (UserPhotos.Count >= _maxNumberImages)
+                            DeleteUserPhoto(newestPhoto);
                         // Surfaces new photo
                         var resolvedNewPhoto = DeferredImageQueue.First();
                         DeferredImageQueue.Remove(resolvedNewPhoto);
@@ -547,6 +550,7 @@ namespace JALNENIX.Modules.User.Services
                 _printerService.Print(printImage, qty, 0u, true);
             else
                 _printerService.Print(printImage, qty, 1u, false);
+            printImage?.Dispose();
 
             userPhotoModel.IsPrinted = true;
             // Set after sending so the next tick can tell whether the job has started.
@@ -562,6 +566,7 @@ namespace JALNENIX.Modules.User.Services
                 Bitmap smallImage =
                     _imageProcessing.ConvertToBitmap(userPhotoModel.ImageSettings.CertificationBitmapSource);
                 _printerService.Print(smallImage, 1, 1u, true);
+                smallImage?.Dispose();
             }
 
             _dispatcherTimerPrintQueue.Start();
@@ -624,9 +629,9 @@ namespace JALNENIX.Modules.User.Services
                         // Date and Time
                         testPrint.DateTimeText = _appLanguagesService.ViewTextConverter.GetString("TestPrint", "Date",
                             _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
-                        // The "tt" designator depends on the current culture, so any value other
-                        // than exactly "AM" gives "p.m.".
-                        string tt = DateTime.Now.ToString("tt");
+                        // The "tt" designator is read in the invariant culture, which gives "AM"
+                        // before noon.
+                        string tt = DateTime.Now.ToString("tt", CultureInfo.InvariantCulture);
                         if (tt == "AM")
                             tt = DateTime.Now.ToString("h:mm") + " a.m.";
                         else
@@ -1304,8 +1309,10 @@ namespace JALNENIX.Modules.User.Services
         {
             var navigationParameters = new NavigationParameters();
 
-            // Throws if no photo has this ID, because the lookup result is used without a check.
-            var userPhotoNavParam = new UserPhotoNavParam(UserPhotos.FirstOrDefault((x) => x.ObjectId.ToString().Equals(obj)).ObjectId);
+            // A photo already deleted is not shown.
+            var userPhoto = UserPhotos.FirstOrDefault((x) => x.ObjectId.ToString().Equals(obj));
+            if (userPhoto == null) return;
+            var userPhotoNavParam = new UserPhotoNavParam(userPhoto.ObjectId);
             navigationParameters.Add(obj, userPhotoNavParam);
             _regionManager.RequestNavigate(RegionTokens.HomeRegion.ToString(), UserModule.BiometricResultView,
                 navigationParameters);
@@ -1344,7 +1351,7 @@ namespace JALNENIX.Modules.User.Services
                         }
                         catch (Exception exception)
                         {
-                            // ignored
+                            _loggerFacade.Error(exception, $"UserService::EzShareImageFiles_CollectionChanged({item}) exception");
                         }
                     }
                 }
@@ -1389,7 +1396,8 @@ namespace JALNENIX.Modules.User.Services
                     // that setting changes, the preprocessed file is cleared so it is rebuilt.
                     var printImage = CurrentProductModel.OutputLayoutValue.Width < 1000 ||
                                      CurrentProductModel.OutputLayoutValue.Height < 1000;
-                    foreach (var photo in UserPhotos)
+                    // The photos are read on the UI thread, where the list changes.
+                    foreach (var photo in Application.Current.Dispatcher.Invoke(() => UserPhotos.ToList()))
                     {
                         Application.Current.Dispatcher.Invoke(() =>
                         {
@@ -1719,12 +1727,14 @@ namespace JALNENIX.Modules.User.Services
                 if (!string.IsNullOrEmpty(userPhotoModel.ImageSettings.FinalFile) &&
                     File.Exists(userPhotoModel.ImageSettings.FinalFile))
                 {
-                    Bitmap printBitmap = new Bitmap(userPhotoModel.ImageSettings.FinalFile);
-                    printBitmap.Save(filePath2, ImageFormat.Png);
+                    using (Bitmap printBitmap = new Bitmap(userPhotoModel.ImageSettings.FinalFile))
+                    {
+                        printBitmap.Save(filePath2, ImageFormat.Png);
 
-                    // The cropped result is saved both as PNG and as JPEG.
-                    filePath2 = Path.ChangeExtension(filePath2, ".jpg");
-                    _imageProcessing.SaveImage(printBitmap, ImageFormat.Jpeg, filePath2);
+                        // The cropped result is saved both as PNG and as JPEG.
+                        filePath2 = Path.ChangeExtension(filePath2, ".jpg");
+                        _imageProcessing.SaveImage(printBitmap, ImageFormat.Jpeg, filePath2);
+                    }
                 }
 
                 userPhotoModel.IsCopiedToUsb = true;

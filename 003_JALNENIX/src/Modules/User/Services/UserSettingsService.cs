@@ -42,6 +42,9 @@ namespace JALNENIX.Modules.User.Services
         private readonly string _defaultUserSettingsFile = "./Res/UserSettings.json".GetResourceFilePath();
         private readonly string _userSettingsFile = "./Res/UserSettings_User.json".GetResourceFilePath();
 
+        // Keeps a brand save's write apart from the background backup of the save before it.
+        private readonly object _brandFileLock = new object();
+
         public UserSettingsService(IEventAggregator eventAggregator, ILoggerFacade loggerFacade)
         {
             _eventAggregator = eventAggregator;
@@ -306,13 +309,17 @@ namespace JALNENIX.Modules.User.Services
                     var serializeObject = JsonConvert.SerializeObject(BrandModels, Formatting.Indented);
                     if (!string.IsNullOrEmpty(serializeObject))
                     {
-                        File.WriteAllText(_userBrandFile, serializeObject);
+                        lock (_brandFileLock)
+                            File.WriteAllText(_userBrandFile, serializeObject);
                         Task.Run(() =>
                         {
-                            var verify = LoadBrands(false);
-                            if (verify != null)
+                            lock (_brandFileLock)
                             {
-                                File.Copy(_userBrandFile, _userBrandFile.GetBackupFile(), true);
+                                var verify = LoadBrands(false);
+                                if (verify != null)
+                                {
+                                    File.Copy(_userBrandFile, _userBrandFile.GetBackupFile(), true);
+                                }
                             }
                         });
                     }

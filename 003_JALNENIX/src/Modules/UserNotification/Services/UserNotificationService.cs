@@ -114,7 +114,7 @@ namespace JALNENIX.Modules.UserNotification.Services
         #region SoundNotification
 
         /// <summary>
-        /// This flag gates both starting and stopping the background loop.
+        /// This flag gates starting the background loop; a stop request always runs.
         /// </summary>
         private void ToggleSound(bool onOff)
         {
@@ -178,13 +178,13 @@ namespace JALNENIX.Modules.UserNotification.Services
         }
 
         /// <summary>
-        /// True starts the loop and false stops it. Both requests are ignored while sound is off.
+        /// True starts the loop and false stops it. A start is ignored while sound is off.
         /// </summary>
         private void PlayBackgroundLoop(bool val)
         {
             lock(_lockObj)
             {
-                if (_soundOnOff)
+                if (_soundOnOff || !val)
                 {
                     if (val)
                     {
