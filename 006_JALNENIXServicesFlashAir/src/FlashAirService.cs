@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using JALNENIX.Interfaces;
@@ -23,7 +24,7 @@ namespace JALNENIX.Services.FlashAir
     /// Polls the card on a DispatcherTimer: connect to its network, fetch the print-order file,
     /// download each marked picture into the session folder, then delete the order file. The timer
     /// is stopped at the start of each tick and restarted only from the end of whichever callback
-    /// chain that tick started, so ticks do not overlap.
+    /// chain that tick started, after the last of its downloads, so ticks do not overlap.
     /// </summary>
     public class FlashAirService : IFlashAirService
     {
@@ -52,6 +53,10 @@ namespace JALNENIX.Services.FlashAir
         
         private readonly ObservableCollection<PrintJob> _printJobs = new ObservableCollection<PrintJob>();
         
+        /// <summary>
+        /// Picture downloads started and not yet reported to OnFileDownloaded.
+        /// </summary>
+        private int _downloadsRunning;
 
         public FlashAirService(ILoggerFacade logger, IFlashAirSettingsService settingsService)
         {
@@ -283,6 +288,10 @@ namespace JALNENIX.Services.FlashAir
             if (!File.Exists(filePath))
             {
                 _logger.Info("DPOF file not found: " + filePath);
+                if (_serviceRunning)
+                {
+                    _flashAirTimer.Start();
+                }
             }
             else
             {
@@ -317,6 +326,10 @@ namespace JALNENIX.Services.FlashAir
                 catch (Exception e)
                 {
                     _logger.Error(e.Message);
+                    if (_serviceRunning)
+                    {
+                        _flashAirTimer.Start();
+                    }
                 }
             }
         }
@@ -385,6 +398,7 @@ namespace JALNENIX.Services.FlashAir
                     var url = Settings.Url + "/" + job.SRC;
                     var filename = job.FILENAME;
 
+                    Interlocked.Increment(ref _downloadsRunning);
                     await Task.Run(() => DownloadFileAsync(url, filename, OnFileDownloaded));
                     
                 }
@@ -408,7 +422,7 @@ namespace JALNENIX.Services.FlashAir
             // named exactly ERROR cannot be told apart.
             if (filename == "ERROR")
             {
-                if (_serviceRunning)
+                if (Interlocked.Decrement(ref _downloadsRunning) == 0 && _serviceRunning)
                 {
                     _flashAirTimer.Start();
                 }
@@ -433,11 +447,11 @@ namespace JALNENIX.Services.FlashAir
             // A default KeyValuePair has an empty Guid, which marks no matching job.
             if (printJob.Key != Guid.Empty)
             {
-                _printOrder.PrintJobs.Remove(printJob.Key);
+                _printOrder.PrintJobs.TryRemove(printJob.Key, out _);
                 _pollingCounter = 0;
             }
             
-            if (_serviceRunning)
+            if (Interlocked.Decrement(ref _downloadsRunning) == 0 && _serviceRunning)
             {
                 _flashAirTimer.Start();
             }
@@ -482,8 +496,9 @@ namespace JALNENIX.Services.FlashAir
                             var temp = src.Split(new[] {'/'}, StringSplitOptions.RemoveEmptyEntries);
                             // The file name is the first path segment containing "JPG", e.g.
                             // "IMG_0001.JPG" from "SDALBUM/100_0002/IMG_0001.JPG"; lowercase
-                            // extensions are skipped.
-                            job.FILENAME = temp.Where(p => p.Contains("JPG")).FirstOrDefault();
+                            // extensions are skipped. Only its last part is kept, so the temp and
+                            // session copies stay inside their folders.
+                            job.FILENAME = Path.GetFileName(temp.Where(p => p.Contains("JPG")).FirstOrDefault());
 
                             var printFile = _sessionDir.GetFiles().Where(f => f.Name.Equals(job.FILENAME))
                                 .FirstOrDefault();
@@ -497,7 +512,7 @@ namespace JALNENIX.Services.FlashAir
                             }
                             else
                             {
-                                _printOrder.PrintJobs.Add(job.Id, job);
+                                _printOrder.PrintJobs.TryAdd(job.Id, job);
                             }
                         }
                     }
@@ -565,6 +580,7 @@ namespace JALNENIX.Services.FlashAir
             catch (Exception ex)
             {
                 _logger.Error("Downloading file: " + url + " " + ex.Message);
+                callback?.Invoke("ERROR");
             }
         }
 
@@ -586,6 +602,10 @@ namespace JALNENIX.Services.FlashAir
             catch (Exception ex)
             {
                 _logger.Error("Unable to delete AUTPRINT.MRK - " + ex.Message);
+                if (!_printOrder.PrintJobs.Any() && _serviceRunning)
+                {
+                    _flashAirTimer.Start();
+                }
             }
         }
         

@@ -13,6 +13,8 @@ namespace JALNENIX.Services.FlashAir
     
     public class FlashAirSettingsService : IFlashAirSettingsService
     {
+        private static readonly Random Random = new Random();
+
         public FlashAirSettings Settings { get; }
 
         public FlashAirSettingsService(string settingsFilepath)
@@ -24,7 +26,7 @@ namespace JALNENIX.Services.FlashAir
             
             if (!File.Exists(settingsFileName))
             {
-                settingsFileName = "FlashAirSettings.json".GetResourceFilePath();
+                settingsFileName = settingsFilepath.GetResourceFilePath();
                 flag = true;
             }
             
@@ -48,8 +50,8 @@ namespace JALNENIX.Services.FlashAir
 
         private char GetChar()
         {
-            // A new Random per call may give equal letters when seeded from the same clock tick.
-            var ran = new Random().Next(0, 26);
+            // One shared Random, so letters drawn in quick succession are independent.
+            var ran = Random.Next(0, 26);
             return (char) (97 + ran);
         }
     }

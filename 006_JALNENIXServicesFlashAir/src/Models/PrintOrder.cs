@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 
 namespace JALNENIX.Services.FlashAir.Models
 {
@@ -12,10 +12,10 @@ namespace JALNENIX.Services.FlashAir.Models
         public PrintOrder()
         {
             Id = Guid.NewGuid();
-            PrintJobs = new Dictionary<Guid, PrintJob>();
+            PrintJobs = new ConcurrentDictionary<Guid, PrintJob>();
         }
 
         public Guid Id { get; }
-        public Dictionary<Guid, PrintJob> PrintJobs { get; set; }
+        public ConcurrentDictionary<Guid, PrintJob> PrintJobs { get; set; }
     }
 }
