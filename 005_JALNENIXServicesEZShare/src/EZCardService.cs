@@ -53,11 +53,10 @@ namespace JALNENIX.Services.EZShare
         }
 
         /// <summary>
-        /// This is async void, so the worker counts as complete at the first await;
-        /// RunWorkerCompleted can start the next pass while downloads from this one are still
-        /// running.
+        /// Waits for each transfer, so the worker completes, and RunWorkerCompleted starts the
+        /// next pass, only once this pass has finished.
         /// </summary>
-        private async void _backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
+        private void _backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
@@ -78,9 +77,8 @@ namespace JALNENIX.Services.EZShare
 
                     if (Settings.AutoDownload)
                     {
-                        // Guards against overlapping passes, which the async void handler allows;
-                        // the flag is reset even after an exception because the catch does not
-                        // rethrow.
+                        // Guards against overlapping passes; the flag is reset even after an
+                        // exception because the catch does not rethrow.
                         if (!_downloading)
                         {
                             _downloading = true;
@@ -99,7 +97,7 @@ namespace JALNENIX.Services.EZShare
                                     if (images.Any())
                                     {
                                         _backgroundWorker.ReportProgress(0, _IsDownloading);
-                                        await _ezAutoDownloadService.DownloadImages(images);
+                                        _ezAutoDownloadService.DownloadImages(images).GetAwaiter().GetResult();
                                         _backgroundWorker.ReportProgress(100, _IsDownloading);
                                     }
                                 }
@@ -118,19 +116,19 @@ namespace JALNENIX.Services.EZShare
 
                         // A null or empty path means the card has no print-order file (404) or the
                         // fetch failed, and this pass then does nothing.
-                        var printJobFileTaskResult = await NewGetPrintJobsFromCardAsync();
+                        var printJobFileTaskResult = NewGetPrintJobsFromCardAsync().GetAwaiter().GetResult();
 
                         if (!string.IsNullOrEmpty(printJobFileTaskResult))
                         {
                             // The print-order file is kept in the session folder so that
                             // LoadPreviouslyDPOFedImages can rebuild state at the next startup.
                             CopyDPOF(printJobFileTaskResult);
-                            await ReadPrintJobsFromFile(printJobFileTaskResult);
+                            ReadPrintJobsFromFile(printJobFileTaskResult).GetAwaiter().GetResult();
                             // The temp copy is removed only after parsing, because
                             // ReadPrintJobsFromFile reads from this path.
                             File.Delete(printJobFileTaskResult);
 
-                            await NewDownloadPrintJobsAsync();
+                            NewDownloadPrintJobsAsync().GetAwaiter().GetResult();
                         }
                     }
                 }

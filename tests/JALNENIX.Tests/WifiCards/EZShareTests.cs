@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using JALNENIX.Services.Extensions;
 using JALNENIX.Services.EZShare;
@@ -19,7 +21,12 @@ namespace JALNENIX.Tests.WifiCards
         public EZShareTests()
         {
             // The long interval keeps the next pass asleep until the service is stopped.
-            var settings = new EZShareSettings { Enabled = true, PollingInterval = 600000, Ssid = "CardNet", WifiPassword = "secret", Url = Server.Url, SessionFolder = SessionDir };
+            WriteSettings(Server.Url, 600000);
+        }
+
+        private void WriteSettings(string url, int pollingInterval)
+        {
+            var settings = new EZShareSettings { Enabled = true, PollingInterval = pollingInterval, Ssid = "CardNet", WifiPassword = "secret", Url = url, SessionFolder = SessionDir };
             File.WriteAllText("./Res/EZShareSettings.json".GetResourceFilePath(), JsonConvert.SerializeObject(settings));
         }
 
@@ -53,6 +60,37 @@ namespace JALNENIX.Tests.WifiCards
             Assert.Equal(new[] { "IMG_0001.JPG", "IMG_0002.JPG", "autprint.mrk" },
                 Directory.GetFiles(SessionDir).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
             Assert.Equal("session 2", File.ReadAllText(Path.Combine(SessionDir, "IMG_0002.JPG")));
+        }
+
+        [Fact]
+        public async Task APassWaitingOnTheCard_KeepsTheNextPassFromStarting()
+        {
+            // A card that takes the request for the print order and does not answer yet.
+            var card = new TcpListener(IPAddress.Loopback, 0);
+            card.Start();
+            WriteSettings("http://127.0.0.1:" + ((IPEndPoint)card.LocalEndpoint).Port, 50);
+            var service = new EZCardService(new EzAutoDownloadService(_logger), _logger);
+            var laterRequests = 0;
+
+            service.StartService();
+            try
+            {
+                using (await card.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(10)))
+                {
+                    await Task.Delay(1000);
+                    for (; card.Pending(); laterRequests++)
+                    {
+                        card.AcceptTcpClient().Dispose();
+                    }
+                }
+            }
+            finally
+            {
+                service.StopService();
+                card.Stop();
+            }
+
+            Assert.Equal(0, laterRequests);
         }
 
         [Theory]
