@@ -17,7 +17,7 @@ namespace JALNENIX.Infrastructure
             {
                 // check windows version
                 var osInfo = Environment.OSVersion;
-                if (osInfo.Version.Major >= 6 && osInfo.Version.Major >= 2)
+                if (osInfo.Version.Major > 6 || osInfo.Version.Major == 6 && osInfo.Version.Minor >= 2)
                 {
                     // can only be done if windows version is Win8 or higher
                     var scope = new ManagementScope(@"root\WMI");

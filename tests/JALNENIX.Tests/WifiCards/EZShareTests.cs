@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using JALNENIX.Modules.User.ViewModels;
+using JALNENIX.Services.AppLanguages;
 using JALNENIX.Services.Extensions;
 using JALNENIX.Services.EZShare;
 using JALNENIX.Services.EZShare.Models;
@@ -67,6 +69,33 @@ namespace JALNENIX.Tests.WifiCards
             service.TestWifiConnectionSettings(ssid, password, result.SetResult);
 
             Assert.Equal(expected, await result.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public async Task SdCardScreen_SavesTypedCredentialsOnlyOnceTheConnectionTestPasses()
+        {
+            var appLanguagesService = new AppLanguagesService(null);
+            appLanguagesService.SetCurrentLanguage("en-US");
+            var service = new EZCardService(new EzAutoDownloadService(_logger), _logger);
+            var viewModel = new SdCardViewModel(null, appLanguagesService, null, null, null, service, null);
+            var settingsFile = "./Res/EZShareSettings.json".GetResourceFilePath();
+            var settings = File.ReadAllText(settingsFile);
+
+            viewModel.TextBoxControlViewModelSsid.Message = "CardNet";
+            viewModel.TextBoxControlViewModelPassword.Message = "wrong";
+            viewModel.SetEzShareCommand.Execute(null);
+            // The button comes back once the retries have all failed.
+            await WaitFor(() => viewModel.CanSetEzShare);
+            Assert.True(viewModel.ShowError);
+            Assert.Equal(settings, File.ReadAllText(settingsFile));
+
+            viewModel.TextBoxControlViewModelSsid.Message = "OtherNet";
+            viewModel.TextBoxControlViewModelPassword.Message = "other";
+            viewModel.SetEzShareCommand.Execute(null);
+            await WaitFor(() => File.ReadAllText(settingsFile).Contains("OtherNet"));
+            Assert.True(viewModel.ShowSuccess);
+            var saved = JsonConvert.DeserializeObject<EZShareSettings>(File.ReadAllText(settingsFile));
+            Assert.Equal(("OtherNet", "other"), (saved.Ssid, saved.WifiPassword));
         }
 
         [Fact]

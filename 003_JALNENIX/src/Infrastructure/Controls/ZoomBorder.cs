@@ -131,7 +131,10 @@ namespace JALNENIX.Infrastructure.Controls
             var oldValue = Convert.ToDouble(e.OldValue);
             double primitiveChange = newValue - oldValue;
 
-            // Requires a child that has been through Initialize.
+            // Requires a child that has been through Initialize; with no child yet there is
+            // nothing to rotate, as for the matrix above.
+            if (this.Child == null)
+                return;
             var istantTransform = ((MatrixTransform)this.Child.RenderTransform).Matrix;
             var matrix0 = istantTransform;
             var x = DefaultCropW / 2d;
@@ -172,12 +175,20 @@ namespace JALNENIX.Infrastructure.Controls
             bool in2 = IsInPolygon(polyPoints, new PointF((float)containerRect.TopRight.X, (float)containerRect.TopRight.Y));
             bool in3 = IsInPolygon(polyPoints, new PointF((float)containerRect.BottomRight.X, (float)containerRect.BottomRight.Y));
             bool in4 = IsInPolygon(polyPoints, new PointF((float)containerRect.BottomLeft.X, (float)containerRect.BottomLeft.Y));
-            if (!in1 || !in2 || !in3 || !in4)
+            // Enlarges by 5% steps about the container centre, testing again after each, until
+            // every corner is inside. Only an image that covers the centre can be enlarged to
+            // cover the corners, so it stops when it does not.
+            var centre = new PointF((float)(containerRect.Width / 2), (float)(containerRect.Height / 2));
+            while ((!in1 || !in2 || !in3 || !in4) && IsInPolygon(polyPoints, centre))
             {
-                // Enlarges by 5% about the container centre, once per rotation change, without
-                // testing again.
                 matrix0.ScaleAt(1.05, 1.05, containerRect.Width / 2, containerRect.Height / 2);
                 this.Child.RenderTransform = new MatrixTransform(matrix0);
+                polyPoints = new[] { matrix0.Transform(Start), matrix0.Transform(End), matrix0.Transform(End3), matrix0.Transform(End2) }
+                    .Select(p => new PointF((float)p.X, (float)p.Y)).ToArray();
+                in1 = IsInPolygon(polyPoints, new PointF((float)containerRect.TopLeft.X, (float)containerRect.TopLeft.Y));
+                in2 = IsInPolygon(polyPoints, new PointF((float)containerRect.TopRight.X, (float)containerRect.TopRight.Y));
+                in3 = IsInPolygon(polyPoints, new PointF((float)containerRect.BottomRight.X, (float)containerRect.BottomRight.Y));
+                in4 = IsInPolygon(polyPoints, new PointF((float)containerRect.BottomLeft.X, (float)containerRect.BottomLeft.Y));
             }
 
             CurrentTransformMatrix = matrix0;
@@ -258,12 +269,10 @@ namespace JALNENIX.Infrastructure.Controls
                 bool in4 = IsInPolygon(polyPoints, new PointF((float)ParentRect.BottomLeft.X, (float)ParentRect.BottomLeft.Y));
                 if (!in1 || !in2 || !in3 || !in4)
                 {
-                    // Undoes the step in reverse order. 1 + (1 - s) only approximates 1/s, and the
-                    // extra 1.01 narrows the gap. For s = 1.1: 0.9 × 1.01 = 0.909 ≈ 1/1.1. A plain
-                    // drag (s = 1) still grows the image by 1% on each rejection. Complete then
-                    // ends the gesture.
+                    // Undoes the step in reverse order, scaling by 1/s. The extra 1.01 then grows
+                    // the image by 1% on each rejection. Complete then ends the gesture.
                     matrix0.Translate(e.DeltaManipulation.Translation.X * -1, e.DeltaManipulation.Translation.Y * -1);
-                    matrix0.ScaleAt(1 + (1 - e.DeltaManipulation.Scale.X), 1 + (1 - e.DeltaManipulation.Scale.X), e.ManipulationOrigin.X, e.ManipulationOrigin.Y);
+                    matrix0.ScaleAt(1 / e.DeltaManipulation.Scale.X, 1 / e.DeltaManipulation.Scale.X, e.ManipulationOrigin.X, e.ManipulationOrigin.Y);
                     matrix0.ScaleAt(1.01, 1.01, e.ManipulationOrigin.X, e.ManipulationOrigin.Y);
                     this.Child.RenderTransform = new MatrixTransform(matrix0);
                     e.Complete();

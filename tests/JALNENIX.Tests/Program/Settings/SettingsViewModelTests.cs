@@ -79,9 +79,10 @@ namespace JALNENIX.Tests.Program.Settings
         }
 
         /// <summary>
-        /// Records the hooks the settings screen calls; nothing else is reached.
+        /// Records the hooks the settings screen calls, and holds the settings other screens read;
+        /// nothing else is reached.
         /// </summary>
-        private class UserServiceRecorder : IUserService
+        internal class UserServiceRecorder : IUserService
         {
             public List<string> Calls { get; set; }
 
@@ -95,7 +96,7 @@ namespace JALNENIX.Tests.Program.Settings
             public string Ssid => throw new NotImplementedException();
             public bool HasUserPhotos => throw new NotImplementedException();
             public ProductModel CurrentProductModel { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
-            public SettingsModel SettingsModelValue => throw new NotImplementedException();
+            public SettingsModel SettingsModelValue { get; } = new SettingsModel();
             public ObservableCollection<UserPhotoModel> UserPhotos => throw new NotImplementedException();
             public PrinterStatusModel PrinterStatusModelValue { get => throw new NotImplementedException(); set => throw new NotImplementedException(); }
             public ObservableCollection<UserPhotoModel> UserPhotoModelsPrinting => throw new NotImplementedException();

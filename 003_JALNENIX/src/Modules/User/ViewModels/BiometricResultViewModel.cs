@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using JALNENIX.Infrastructure;
 using JALNENIX.Infrastructure.NavParams;
@@ -28,10 +29,10 @@ namespace JALNENIX.Modules.User.ViewModels
         private readonly IAppLanguagesService _appLanguagesService;
         private readonly IEventAggregator _eventAggregator;
         /// <summary>
-        /// Set when the user answers Cancel to the copy prompt; the background USB wait loop polls
-        /// it to stop early.
+        /// Cancelled when the user answers Cancel to the copy prompt; the background USB wait loop
+        /// polls it to stop early. Each wait has its own, so a new wait never revives an earlier one.
         /// </summary>
-        private bool _cancel;
+        private CancellationTokenSource _cancel = new CancellationTokenSource();
         /// <summary>
         /// Tells OnConfirmation which prompt the answer belongs to: 1 is Delete, 2 is Copy waiting
         /// for a USB drive.
@@ -176,12 +177,15 @@ namespace JALNENIX.Modules.User.ViewModels
 
         private void OnCopy()
         {
+            // The photo is taken now, as navigation clears CurrentUserPhotoModel while the wait
+            // below may still run.
+            var photo = CurrentUserPhotoModel;
             var drive = _userService.UsbDetected();
             if (!string.IsNullOrEmpty(drive))
             {
                 // A drive is already present, so the copy runs at once on a worker thread with no
                 // prompt.
-                Task.Run(() => CopyToUsb(drive));
+                Task.Run(() => CopyToUsb(drive, photo));
                 return;
             }
 
@@ -191,9 +195,9 @@ namespace JALNENIX.Modules.User.ViewModels
 
 
             // _command is set before the popup opens so its answer reaches the copy branch.
-            // _cancel is reset because an earlier copy may have left it true.
+            // _cancel is made anew because an earlier copy may have cancelled it.
             _command = 2;
-            _cancel = false;
+            var cancel = _cancel = new CancellationTokenSource();
             var parameters = new NavigationParameters();
             var confirmationMessageParam = new ConfirmationMessageNavParam
             {
@@ -208,7 +212,7 @@ namespace JALNENIX.Modules.User.ViewModels
             Task.Run(() =>
             {
                 var timeout = DateTime.Now.AddMinutes(1);
-                while (string.IsNullOrEmpty(drive) && !_cancel && DateTime.Compare(DateTime.Now, timeout) < 0)
+                while (string.IsNullOrEmpty(drive) && !cancel.IsCancellationRequested && DateTime.Compare(DateTime.Now, timeout) < 0)
                 {
                     drive = _userService.UsbDetected();
                     Task.Delay(100).Wait();
@@ -220,12 +224,12 @@ namespace JALNENIX.Modules.User.ViewModels
                 {
                     // close pop up
                     CopyingMessage(false);
-                    CopyToUsb(drive);
+                    CopyToUsb(drive, photo);
                 }
 
                 // This is reached after a copy and also on timeout. When the user cancelled, the
                 // popup has already closed itself.
-                if (!_cancel)
+                if (!cancel.IsCancellationRequested)
                 {
                     // close pop up
                     CopyingMessage(false);
@@ -289,7 +293,7 @@ namespace JALNENIX.Modules.User.ViewModels
 
             if (!response && _command == 2)
             {
-                _cancel = true;
+                _cancel.Cancel();
             }
         }
 
@@ -297,10 +301,10 @@ namespace JALNENIX.Modules.User.ViewModels
         /// Runs on a worker thread, and CopyingMessage moves the popup changes onto the UI thread.
         /// A notification is shown either way, but the completion sound plays only on success.
         /// </summary>
-        private void CopyToUsb(string drive)
+        private void CopyToUsb(string drive, UserPhotoModel photo)
         {
             CopyingMessage(true);
-            var result = _userService.CopyToUsb(drive, CurrentUserPhotoModel);
+            var result = _userService.CopyToUsb(drive, photo);
             CopyingMessage(false);
 
             _userService.DisplayNotification(

@@ -87,8 +87,6 @@ namespace JALNENIX.Modules.User.ViewModels
             // with Enum.Parse.
             var list1 = System.Enum.GetNames(typeof(SDCardType));
             SDCardModels = new ObservableCollection<string>(list1);
-            // Preselects the saved card type. It is read once here, not on each navigation.
-            SDCardModelSelected = _userSettingsService.SDCardModelValue.SDCard.ToString();
         }
 
         public void OnNavigatedTo(NavigationContext navigationContext)
@@ -97,6 +95,9 @@ namespace JALNENIX.Modules.User.ViewModels
             // null when none is marked default.
             BrandModels = new ObservableCollection<BrandModel>(_userSettingsService.BrandModels.Where(x => x.IsEnabled).ToList());
             BrandModelSelected = _userSettingsService.BrandModels.FirstOrDefault(x => x.IsDefault);
+            // Preselects the saved card type on each navigation, so a choice left by Cancel is
+            // not shown again.
+            SDCardModelSelected = _userSettingsService.SDCardModelValue.SDCard.ToString();
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)

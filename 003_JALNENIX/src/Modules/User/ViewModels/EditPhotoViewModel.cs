@@ -42,6 +42,7 @@ namespace JALNENIX.Modules.User.ViewModels
 
         private bool _isDirty;
         private bool _processing;
+        private readonly object _processingLock = new object();
         private bool _bw;
         private UserPhotoModel _currentUserPhotoModel;
         private Matrix _userMatrix;
@@ -463,7 +464,7 @@ namespace JALNENIX.Modules.User.ViewModels
         private void OnResetTransform()
         {
             
-            CurrentUserPhotoModel.ImageSettings.RotateAngle = 0;
+            RotateAngle = 0;
             
             UserMatrix = CurrentUserPhotoModel.GetDefaultMatrix();
 
@@ -617,8 +618,16 @@ namespace JALNENIX.Modules.User.ViewModels
         private void SaveUserPhotoAsync(Action callback)
         {
             var task = _userService.ProcessUserPhotoAsync(CurrentUserPhotoModel, false);
-            // Blocks this worker thread until processing ends; processing that fails answers false.
-            task.Wait();
+            // Blocks this worker thread until processing ends; processing that fails answers false,
+            // and one that faults is logged and taken as failed.
+            try
+            {
+                task.Wait();
+            }
+            catch (AggregateException e)
+            {
+                _loggerFacade.Error(e, "EditPhotoViewModel::SaveUserPhotoAsync() failed");
+            }
             if (task.IsCompletedSuccessfully && task.Result)
             {
                 callback();
@@ -830,15 +839,19 @@ namespace JALNENIX.Modules.User.ViewModels
             {
                 // Only one pass runs at a time; a refresh requested while another is in progress
                 // returns null and draws nothing, and the flag is cleared again on every exit path
-                // below.
-                if (_processing)
-                    return null;
+                // below. The test and the set are made under one lock, as refreshes run on pool
+                // threads.
+                lock (_processingLock)
+                {
+                    if (_processing)
+                        return null;
+                    _processing = true;
+                }
 
                 // -2 in the background slot is the marker set by ResetColorAdjustCurves; it must
                 // be read here, before UpdateBackground overwrites the slot with the current
                 // value.
                 var flag = _colorValues[5] == -2;
-                _processing = true;
                 // Both checks must run, not short-circuit, so that all six cached values are
                 // brought up to date in the same pass.
                 var flag2 = UpdateBackground(BackgroundAdjust);
@@ -909,15 +922,18 @@ namespace JALNENIX.Modules.User.ViewModels
                             }
 
                             // A failed pass puts -1 in the background slot, which never equals a
-                            // real value, so the next refresh redoes the background.
+                            // real value, and ends the loop, so the next refresh redoes the
+                            // background.
                             if (!success)
                                 _colorValues[5] = -1;
 
-                        } while (UpdateBackground(BackgroundAdjust));
+                        } while (success && UpdateBackground(BackgroundAdjust));
 
                         // The background result replaces the pre-processed file, so later
-                        // colour-only passes start from it without redoing the background.
-                        File.Copy(ImageSettings.UserEditedFile, ImageSettings.PreProcessedFile, true);
+                        // colour-only passes start from it without redoing the background; a
+                        // failed pass leaves it as it was.
+                        if (success)
+                            File.Copy(ImageSettings.UserEditedFile, ImageSettings.PreProcessedFile, true);
                     }
                     else
                     {

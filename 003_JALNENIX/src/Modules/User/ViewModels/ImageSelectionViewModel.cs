@@ -167,6 +167,10 @@ namespace JALNENIX.Modules.User.ViewModels
                 else
                 {
                     _selectImages = true;
+                    // Subscribed before the snapshot is taken, so downloads that arrive while the
+                    // initial load runs are added too, and OnNavigatedFrom during the load detaches
+                    // it.
+                    _sessionImageService.EzShareImageFiles.CollectionChanged += EzShareImageFiles_CollectionChanged;
 
                     if (_sessionImageService.EzShareImageFiles.Any())
                     {
@@ -179,10 +183,6 @@ namespace JALNENIX.Modules.User.ViewModels
                             await AddImage(file);
                         }
                     }
-
-                    // Subscribed after the initial load, so later downloads are added as they
-                    // arrive.
-                    _sessionImageService.EzShareImageFiles.CollectionChanged += EzShareImageFiles_CollectionChanged;
                 }
             }
         }
@@ -311,7 +311,8 @@ namespace JALNENIX.Modules.User.ViewModels
 
         /// <summary>
         /// Uses the downloader's stored thumbnail and creation time when it knows the file.
-        /// Otherwise it builds a thumbnail and stamps the current time.
+        /// Otherwise it builds a thumbnail and stamps the current time. A file already listed, one
+        /// both in the snapshot and reported by the handler, is not added twice.
         /// </summary>
         private Task AddImage(string image)
         {
@@ -321,6 +322,9 @@ namespace JALNENIX.Modules.User.ViewModels
                 {
                     Application.Current?.Dispatcher?.Invoke(delegate
                     {
+                        if (ImageSelectionModels.Any(x => x.ImageFile.FullName == image))
+                            return;
+
                         FileInfo file = new FileInfo(image);
                         ImageSelectionModel imageModel = new ImageSelectionModel
                         {

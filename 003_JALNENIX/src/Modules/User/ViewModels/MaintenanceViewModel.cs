@@ -645,10 +645,11 @@ namespace JALNENIX.Modules.User.ViewModels
 
             if (version1 != null)
             {
+                // A missing build or revision counts as 0, so 2.1 compares as 2.1.0.0.
                 if (version1.Revision == -1)
-                    version1 = new Version(version1.Major, version1.Minor, version1.Build, 0);
+                    version1 = new Version(version1.Major, version1.Minor, Math.Max(version1.Build, 0), 0);
                 if (version2 != null && version2.Revision == -1)
-                    version2 = new Version(version2.Major, version2.Minor, version2.Build, 0);
+                    version2 = new Version(version2.Major, version2.Minor, Math.Max(version2.Build, 0), 0);
                 return version1.CompareTo(version2);
             }
 
@@ -792,14 +793,15 @@ namespace JALNENIX.Modules.User.ViewModels
         {
             try
             {
-                Process process = new Process();
+                using Process process = new Process();
                 process.StartInfo.FileName = @"./JALNENIX.Version/JALNENIX.Version.exe".GetResourceFilePath();
-                process.StartInfo.Arguments = $"{msiFileName}";
+                // One argument, so a path with spaces reaches the tool whole.
+                process.StartInfo.ArgumentList.Add(msiFileName);
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
                 process.StartInfo.RedirectStandardOutput = true;
 
-                _loggerFacade.Info($"MaintenanceViewModel::GetMsiVersion() {process.StartInfo.FileName} {process.StartInfo.Arguments}");
+                _loggerFacade.Info($"MaintenanceViewModel::GetMsiVersion() {process.StartInfo.FileName} {msiFileName}");
                 process.Start();
                 string version = process.StandardOutput.ReadLine();
                 _loggerFacade.Info($"MaintenanceViewModel::GetMsiVersion() {version}");

@@ -30,10 +30,10 @@ namespace JALNENIX.Modules.User.ViewModels
         private readonly IImageProcessing _imageProcessingService;
         private readonly IEventAggregator _eventAggregator;
         /// <summary>
-        /// Set by the Cancel answer on the insert-USB popup. It is read by the background polling
-        /// loop in DoCopy.
+        /// Cancelled by the Cancel answer on the insert-USB popup. It is read by the background
+        /// polling loop in DoCopy; each wait has its own, so a new wait never revives an earlier one.
         /// </summary>
-        private bool _cancel;
+        private CancellationTokenSource _cancel = new CancellationTokenSource();
         private UserPhotoModel _currentUserPhotoModel;
         public UserPhotoModel CurrentUserPhotoModel
         {
@@ -149,8 +149,8 @@ namespace JALNENIX.Modules.User.ViewModels
         {
             if (!response)
             {
-                // Only a negative answer matters. _cancel is reset in DoCopy, not here.
-                _cancel = true;
+                // Only a negative answer matters. DoCopy gives each wait a new _cancel.
+                _cancel.Cancel();
             }
         }
 
@@ -182,9 +182,9 @@ namespace JALNENIX.Modules.User.ViewModels
             }
 
             _eventAggregator.GetEvent<UserNotification.PubSubEvents.PlaySoundNotificationEvent>().Publish(UserNotification.PubSubEvents.NotificationSound.USBInsert);
-            // The flag is reset before the prompt appears, so a Cancel from an earlier prompt
+            // A new source is made before the prompt appears, so a Cancel from an earlier prompt
             // cannot end this wait.
-            _cancel = false;
+            var cancel = _cancel = new CancellationTokenSource();
             NavigationParameters parameters = new();
             ConfirmationMessageNavParam confirmationMessageNavParam = new()
             {
@@ -200,7 +200,7 @@ namespace JALNENIX.Modules.User.ViewModels
                 // Polls every 100 ms for up to one minute, until a drive appears or Cancel is
                 // pressed.
                 var dt = DateTime.Now.AddMinutes(1);
-                while (string.IsNullOrEmpty(drive) && !_cancel && (DateTime.Compare(DateTime.Now, dt) < 0))
+                while (string.IsNullOrEmpty(drive) && !cancel.IsCancellationRequested && (DateTime.Compare(DateTime.Now, dt) < 0))
                 {
                     drive = _userService.UsbDetected();
                     Thread.Sleep(100);
@@ -214,7 +214,7 @@ namespace JALNENIX.Modules.User.ViewModels
                 }
                 if (Application.Current.Dispatcher != null)
                 {
-                    if (!_cancel) CopyingMessage(false);
+                    if (!cancel.IsCancellationRequested) CopyingMessage(false);
                     // For print-and-copy, printing follows the wait whether a drive appeared, the
                     // minute ran out, or Cancel was pressed.
                     if (print)

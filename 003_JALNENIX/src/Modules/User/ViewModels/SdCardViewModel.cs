@@ -349,8 +349,8 @@ namespace JALNENIX.Modules.User.ViewModels
             }
         }
         /// <summary>
-        /// Saves the SSID and password typed in the text boxes into the EZ Share settings and
-        /// persists them as indented JSON.
+        /// Tests the SSID and password typed in the text boxes; TestWifiSettingsCallback saves them
+        /// into the EZ Share settings, as indented JSON, once the connection succeeds.
         /// </summary>
         private void OnSetEzShare()
         {
@@ -360,8 +360,7 @@ namespace JALNENIX.Modules.User.ViewModels
 
             ShowSuccess = false;
             ShowError = true;
-            // The "TestingConnection" text is set and then immediately replaced by "Connected" a
-            // few lines below, within the same method.
+            // The "TestingConnection" text stays until the test reports its result.
             ErrorMessage= _appLanguagesService.ViewTextConverter.GetString("SDCard", "TestingConnection", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
             RaisePropertyChanged("ErrorMessage");
             RaisePropertyChanged("ShowSuccess");
@@ -370,15 +369,8 @@ namespace JALNENIX.Modules.User.ViewModels
             // This allows three retries on InvalidPassword before TestWifiSettingsCallback gives
             // up.
             _retryCounter = 3;
-            ShowSuccessMessage("Connected");
-            _iEZCardService.Settings.Ssid = TextBoxControlViewModelSsid.Message;
-            _iEZCardService.Settings.WifiPassword = TextBoxControlViewModelPassword.Message;
-
-            string filename= ResourceFileExt.GetResourceFilePath("./Res/EZShareSettings.json");
-         
-             // The file is overwritten whole. If the write or serialization throws, the in-memory
-             // settings have already been changed.
-             File.WriteAllText(filename, JsonConvert.SerializeObject(_iEZCardService.Settings, Formatting.Indented));
+            _iEZCardService.TestWifiConnectionSettings(TextBoxControlViewModelSsid.Message,
+                TextBoxControlViewModelPassword.Message, TestWifiSettingsCallback);
         }
         private void OnBrowserEzShare()
         {

@@ -38,8 +38,8 @@ namespace JALNENIX.Modules.User.ViewModels
         private string _errorMinMaxValue;
 
         /// <summary>
-        /// Snapshot of the template as it was on arrival. Back compares against it, and discard or
-        /// timeout copies it back.
+        /// Snapshot of the template as it was on arrival or last saved. Back compares against it,
+        /// and discard or timeout copies it back.
         /// </summary>
         private TemplateLayoutModel _saveTemplateLayoutModel;
 
@@ -449,8 +449,9 @@ namespace JALNENIX.Modules.User.ViewModels
             }
 
             // The model is updated only after both checks pass, so a rejected save leaves the
-            // model as it was.
+            // model as it was. The saved values become the snapshot that timeout restores.
             UpdateValues();
+            _saveTemplateLayoutModel.Copy(CurrentTemplateLayoutModel);
             if (AddNewTemplate)
             {
                 // Added before UpdateTemplate so that Save and UpdateProducts include the new

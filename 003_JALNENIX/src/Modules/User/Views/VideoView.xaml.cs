@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using JALNENIX.Modules.User.ViewModels;
 
@@ -39,7 +40,7 @@ namespace JALNENIX.Modules.User.Views
                 // The slider works in seconds, so a 2:30 clip gives a Maximum of 150.
                 SliderProgress.Maximum = timeSpan.TotalSeconds;
                 SliderProgress.SmallChange = 1.0;
-                SliderProgress.LargeChange = Math.Min(10, timeSpan.Seconds / 10);
+                SliderProgress.LargeChange = Math.Min(10, timeSpan.TotalSeconds / 10);
                 // Text is mm:ss built from the Minutes and Seconds parts, so 150 seconds shows as
                 // 02:30.
                 TextBlockCurrentTime.Text = $"{MediaElementControl.Position.Minutes:00}:{MediaElementControl.Position.Seconds:00}";
@@ -105,12 +106,12 @@ namespace JALNENIX.Modules.User.Views
             TextBlockCurrentTime.Text = $"{ts.Minutes:00}:{ts.Seconds:00}";
         }
 
-        private void SliderProgress_OnPreviewDragEnter(object sender, DragEventArgs e)
+        private void SliderProgress_OnDragStarted(object sender, DragStartedEventArgs e)
         {
             _isDragging = true;
         }
 
-        private void SliderProgress_OnPreviewDragOver(object sender, DragEventArgs e)
+        private void SliderProgress_OnDragCompleted(object sender, DragCompletedEventArgs e)
         {
             _isDragging = false;
         }
@@ -145,7 +146,9 @@ namespace JALNENIX.Modules.User.Views
 
         private void VideoView_OnUnloaded(object sender, RoutedEventArgs e)
         {
-            // Stop, Close and clearing Source release the media when the view leaves.
+            // Stop, Close and clearing Source release the media when the view leaves; Loaded
+            // starts a new timer on the next visit.
+            _dispatcherTimer?.Stop();
             MediaElementControl.Stop();
             MediaElementControl.Close();
             MediaElementControl.Source = null;
