@@ -80,17 +80,17 @@ namespace JALNENIX.Services.FlashAir
 
             try
             {
-                var tempFile = await CallApi(_baseUrl + "/command.cgi?op=100&DIR=MISC");
+                var listing = await CallApi(_baseUrl + "/command.cgi?op=100&DIR=MISC");
 
-                if (!string.IsNullOrEmpty(tempFile))
+                if (!string.IsNullOrEmpty(listing))
                 {
-                    var tokens = tempFile.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                    var tokens = listing.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var token in tokens)
                     {
-                        var strings = token.Split(',');
+                        var fields = token.Split(',');
                         // Only lines with exactly six comma-separated fields count, so header
                         // lines and names containing commas are ignored.
-                        if (strings.Length == 6 && strings[1].Equals("AUTPRINT.MRK"))
+                        if (fields.Length == 6 && fields[1].Equals("AUTPRINT.MRK"))
                         {
                             exists = true;
                         }
