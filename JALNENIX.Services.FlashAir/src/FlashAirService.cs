@@ -589,9 +589,9 @@ namespace JALNENIX.Services.FlashAir
             // deletes print job order file - it has been downloaded.
             try
             {
-                var callback =
+                var response =
                     await FlashAirApi.CallApi(Settings.Url + "/upload.cgi?DEL=/MISC/AUTPRINT.MRK");
-                _logger.Info("Delete DPOF msg - " + callback);
+                _logger.Info("Delete DPOF msg - " + response);
 
                 // If printing has completed for all images then restart the timer
                 if (!_printOrder.PrintJobs.Any() && _serviceRunning)
@@ -611,11 +611,11 @@ namespace JALNENIX.Services.FlashAir
         
         private async void GetWirelessLANMode()
         {
-            var callback = await FlashAirApi.CallApi(Settings.Url + "/command.cgi?op=110");
-            _logger.Info("Wireless LAN Mode=" + callback);
+            var response = await FlashAirApi.CallApi(Settings.Url + "/command.cgi?op=110");
+            _logger.Info("Wireless LAN Mode=" + response);
 
             // The card reports its wireless mode as text; only "4" is accepted here.
-            if (callback != "4")
+            if (response != "4")
             {
                 _logger.Error("The Wireless LAN mode is not set correctly.");
             }
