@@ -493,12 +493,12 @@ namespace JALNENIX.Services.FlashAir
                             // above the card's web root.
                             src = src.Replace("..", "");
                             job.SRC = src;
-                            var temp = src.Split(new[] {'/'}, StringSplitOptions.RemoveEmptyEntries);
+                            var segments = src.Split(new[] {'/'}, StringSplitOptions.RemoveEmptyEntries);
                             // The file name is the first path segment containing "JPG", e.g.
                             // "IMG_0001.JPG" from "SDALBUM/100_0002/IMG_0001.JPG"; lowercase
                             // extensions are skipped. Only its last part is kept, so the temp and
                             // session copies stay inside their folders.
-                            job.FILENAME = Path.GetFileName(temp.Where(p => p.Contains("JPG")).FirstOrDefault());
+                            job.FILENAME = Path.GetFileName(segments.Where(p => p.Contains("JPG")).FirstOrDefault());
 
                             var printFile = _sessionDir.GetFiles().Where(f => f.Name.Equals(job.FILENAME))
                                 .FirstOrDefault();
