@@ -574,7 +574,7 @@ namespace JALNENIX.Services.FlashAir
                     tempFile.Delete();
                 }
                 
-                _logger.Info("DownloadAsync() " + url.ToString());
+                _logger.Info("DownloadAsync() " + url);
                 await Task.Run(() => FlashAirApi.DownloadAsync(new Uri(url), tempFile.FullName, callback));
             }
             catch (Exception ex)
