@@ -21,16 +21,16 @@ namespace JALNENIX.Services.FlashAir
         {
             // Set when the file under Res is missing and the fallback is used, which then gets a
             // random SSID suffix and is saved back to Res.
-            var flag = false;
+            var usedFallback = false;
             var settingsFileName = "./Res/FlashAirSettings.json".GetResourceFilePath();
             
             if (!File.Exists(settingsFileName))
             {
                 settingsFileName = settingsFilepath.GetResourceFilePath();
-                flag = true;
+                usedFallback = true;
             }
             
-            // If neither file exists Settings stays null and the flag branch below throws
+            // If neither file exists Settings stays null and the fallback branch below throws
             // NullReferenceException.
             if (File.Exists(settingsFileName))
             {
@@ -38,7 +38,7 @@ namespace JALNENIX.Services.FlashAir
                 Settings = JsonConvert.DeserializeObject<FlashAirSettings>(text);
             }
 
-            if (flag)
+            if (usedFallback)
             {
                 // Appends a hyphen and two random lowercase letters, e.g. "-qk"; written once so
                 // later starts reuse the same SSID.
