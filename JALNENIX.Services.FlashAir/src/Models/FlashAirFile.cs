@@ -30,17 +30,17 @@ namespace JALNENIX.Services.FlashAir.Models
             {
                 if (Date != 0)
                 {
-                    var x = Convert.ToString(Date, 2);
+                    var bits = Convert.ToString(Date, 2);
                     // Padded to 16 digits so the fixed bit positions hold even for early years
                     // with leading zero bits.
-                    while (x.Length < 16)
+                    while (bits.Length < 16)
                     {
-                        x = x.Insert(0, "0");
+                        bits = bits.Insert(0, "0");
                     }
 
-                    var y = x.Substring(0, 7);
-                    var m = x.Substring(7, 4);
-                    var d = x.Substring(11, 5);
+                    var y = bits.Substring(0, 7);
+                    var m = bits.Substring(7, 4);
+                    var d = bits.Substring(11, 5);
 
                     var year = Convert.ToInt16(y, 2);
                     var realYear = 1980 + year;
