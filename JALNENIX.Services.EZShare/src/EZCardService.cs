@@ -27,7 +27,7 @@ namespace JALNENIX.Services.EZShare
         private readonly Wifi _wifi;
         private readonly DirectoryInfo _sessionDir;
         private readonly HttpClient _httpClient;
-        private DateTime? TIMESTAMP;
+        private DateTime? _lastFileTimeStamp;
         private bool _downloading;
         private List<PrintJob> _lastPrintJobs = new List<PrintJob>();
         private List<PrintJob> _printJobs = new List<PrintJob>();
@@ -495,16 +495,16 @@ namespace JALNENIX.Services.EZShare
                         var fileTimeStamp = new DateTime(year, month, day, hour, minute, second);
                         // Only a file newer than the last timestamp seen queues jobs, so
                         // re-reading the same card file each poll adds nothing.
-                        if (!TIMESTAMP.HasValue)
+                        if (!_lastFileTimeStamp.HasValue)
                         {
-                            TIMESTAMP = fileTimeStamp;
+                            _lastFileTimeStamp = fileTimeStamp;
                             _isNewFile = true;
                         }
                         else
                         {
-                            if (TIMESTAMP < fileTimeStamp)
+                            if (_lastFileTimeStamp < fileTimeStamp)
                             {
-                                TIMESTAMP = fileTimeStamp;
+                                _lastFileTimeStamp = fileTimeStamp;
                                 _isNewFile = true;
                             }
                         }
