@@ -470,7 +470,7 @@ namespace JALNENIX.Services.EZShare
             {
                 _logger.Info("Reading DPOF file.");
 
-                bool _isNewFile = false;
+                bool isNewFile = false;
 
                 //read text file. 
                 var text = await ReadTextAsync(filePath);
@@ -498,14 +498,14 @@ namespace JALNENIX.Services.EZShare
                         if (!_lastFileTimeStamp.HasValue)
                         {
                             _lastFileTimeStamp = fileTimeStamp;
-                            _isNewFile = true;
+                            isNewFile = true;
                         }
                         else
                         {
                             if (_lastFileTimeStamp < fileTimeStamp)
                             {
                                 _lastFileTimeStamp = fileTimeStamp;
-                                _isNewFile = true;
+                                isNewFile = true;
                             }
                         }
                     }
@@ -551,7 +551,7 @@ namespace JALNENIX.Services.EZShare
                     x++;
                 }
 
-                if (_isNewFile)
+                if (isNewFile)
                 {
 
                     // With a single job it is queued whenever the file is new and the job is not
