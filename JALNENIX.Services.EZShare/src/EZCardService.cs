@@ -520,13 +520,13 @@ namespace JALNENIX.Services.EZShare
                         // The source path is taken from the fifth line after [JOB], the first
                         // quoted part that contains "JPG"; the match is case-sensitive, so
                         // lowercase names are dropped.
-                        var idArray = arr[x + 5].Split('"').Where(p => p.Contains("JPG")).FirstOrDefault();
-                        if (idArray != null)
+                        var src = arr[x + 5].Split('"').Where(p => p.Contains("JPG")).FirstOrDefault();
+                        if (src != null)
                         {
-                            var filename = idArray.Replace("..", "");
+                            var filename = src.Replace("..", "");
                             job.SRC = filename;
-                            var filename1 = filename.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-                            job.FILENAME = filename1.Where(p => p.Contains("JPG")).FirstOrDefault();
+                            var segments = filename.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+                            job.FILENAME = segments.Where(p => p.Contains("JPG")).FirstOrDefault();
 
                             // Rejects a name that is not a bare file name, so a crafted SRC cannot
                             // write outside the temp or session folder.
