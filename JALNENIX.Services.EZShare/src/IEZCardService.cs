@@ -13,7 +13,7 @@ namespace JALNENIX.Services.EZShare
         void TestWifiConnectionSettings(string ssid, string password, Action<WiFiTestStatus> callback);
 
         /// <summary>
-        /// Will Load default settings from ./EzShareSettings.json into the settings object.
+        /// Will Load default settings from ./EZShareSettings.json into the settings object.
         /// </summary>
         void LoadDefaultSettings();
 
