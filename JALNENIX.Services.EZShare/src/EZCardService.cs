@@ -27,7 +27,7 @@ namespace JALNENIX.Services.EZShare
         private readonly Wifi _wifi;
         private readonly DirectoryInfo _sessionDir;
         private readonly HttpClient _httpClient;
-        private DateTime? TIMESTAMP;
+        private DateTime? _lastFileTimeStamp;
         private bool _downloading;
         private List<PrintJob> _lastPrintJobs = new List<PrintJob>();
         private List<PrintJob> _printJobs = new List<PrintJob>();
@@ -470,7 +470,7 @@ namespace JALNENIX.Services.EZShare
             {
                 _logger.Info("Reading DPOF file.");
 
-                bool _isNewFile = false;
+                bool isNewFile = false;
 
                 //read text file. 
                 var text = await ReadTextAsync(filePath);
@@ -495,17 +495,17 @@ namespace JALNENIX.Services.EZShare
                         var fileTimeStamp = new DateTime(year, month, day, hour, minute, second);
                         // Only a file newer than the last timestamp seen queues jobs, so
                         // re-reading the same card file each poll adds nothing.
-                        if (!TIMESTAMP.HasValue)
+                        if (!_lastFileTimeStamp.HasValue)
                         {
-                            TIMESTAMP = fileTimeStamp;
-                            _isNewFile = true;
+                            _lastFileTimeStamp = fileTimeStamp;
+                            isNewFile = true;
                         }
                         else
                         {
-                            if (TIMESTAMP < fileTimeStamp)
+                            if (_lastFileTimeStamp < fileTimeStamp)
                             {
-                                TIMESTAMP = fileTimeStamp;
-                                _isNewFile = true;
+                                _lastFileTimeStamp = fileTimeStamp;
+                                isNewFile = true;
                             }
                         }
                     }
@@ -520,13 +520,13 @@ namespace JALNENIX.Services.EZShare
                         // The source path is taken from the fifth line after [JOB], the first
                         // quoted part that contains "JPG"; the match is case-sensitive, so
                         // lowercase names are dropped.
-                        var idArray = arr[x + 5].Split('"').Where(p => p.Contains("JPG")).FirstOrDefault();
-                        if (idArray != null)
+                        var src = arr[x + 5].Split('"').Where(p => p.Contains("JPG")).FirstOrDefault();
+                        if (src != null)
                         {
-                            var filename = idArray.Replace("..", "");
+                            var filename = src.Replace("..", "");
                             job.SRC = filename;
-                            var filename1 = filename.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-                            job.FILENAME = filename1.Where(p => p.Contains("JPG")).FirstOrDefault();
+                            var segments = filename.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+                            job.FILENAME = segments.Where(p => p.Contains("JPG")).FirstOrDefault();
 
                             // Rejects a name that is not a bare file name, so a crafted SRC cannot
                             // write outside the temp or session folder.
@@ -551,7 +551,7 @@ namespace JALNENIX.Services.EZShare
                     x++;
                 }
 
-                if (_isNewFile)
+                if (isNewFile)
                 {
 
                     // With a single job it is queued whenever the file is new and the job is not
