@@ -91,12 +91,11 @@ namespace JALNENIX.Services.AppLanguages
             CultureInfo.DefaultThreadCurrentCulture = DefaultAppSupportedLang.CultureInfo;
             CultureInfo.DefaultThreadCurrentUICulture = DefaultAppSupportedLang.CultureInfo;
 
-            AppSupportedLang defaultAppSupportedLang = DefaultAppSupportedLang;
             // The default is added first and then every enabled language, so it appears twice when
             // it is also enabled.
             SupportedLangs = new SupportedLangs(new SupportedLang
             {
-                CultureInfo = defaultAppSupportedLang.CultureInfo
+                CultureInfo = DefaultAppSupportedLang.CultureInfo
             });
             foreach (AppSupportedLang item in EnabledAppSupportedLangs)
             {

@@ -38,7 +38,7 @@ namespace JALNENIX.Services.AppLanguages
         /// The constructor is public, so other code can still create instances besides the shared
         /// one.
         /// </summary>
-        public ProductTextConverter() : base($"Res".GetResourceDirectoryInfo(), "I18N_Products")
+        public ProductTextConverter() : base("Res".GetResourceDirectoryInfo(), "I18N_Products")
         {
         }
     }

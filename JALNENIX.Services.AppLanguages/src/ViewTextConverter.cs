@@ -9,7 +9,7 @@ namespace JALNENIX.Services.AppLanguages
     /// </summary>
     public class ViewTextConverter : I18NConverter
     {
-        public ViewTextConverter() : base($"Res".GetResourceDirectoryInfo(), "I18N")
+        public ViewTextConverter() : base("Res".GetResourceDirectoryInfo(), "I18N")
         {
         }
     }
