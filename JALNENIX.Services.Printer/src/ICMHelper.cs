@@ -86,7 +86,7 @@ namespace JALNENIX.Services.Printer
         {
             // The bundled input.icm is the source profile and icmFile is the printer profile;
             // resolving it first does not touch the bitmap.
-            String outPutIcm = ResourceFileExt.GetResourceFilePath("./Res/ICM/input.icm");
+            String inputIcm = ResourceFileExt.GetResourceFilePath("./Res/ICM/input.icm");
 
             // With no printer profile given, or a missing file, the bitmap is left unchanged and
             // printing goes on without colour matching.
@@ -94,9 +94,9 @@ namespace JALNENIX.Services.Printer
             if (!System.IO.File.Exists(icmFile)) { return; }
 
             // If the bundled source profile is absent, the conversion is skipped in the same way.
-            if (System.IO.File.Exists(outPutIcm))
+            if (System.IO.File.Exists(inputIcm))
             {
-                ApplyIcms(ref bitmap, outPutIcm, icmFile);
+                ApplyIcms(ref bitmap, inputIcm, icmFile);
             }
             return;
         }
@@ -115,7 +115,7 @@ namespace JALNENIX.Services.Printer
                 //get input
                 tagPROFILE profileInput = new tagPROFILE();
                 // Type 1 means pProfileData holds a file name rather than profile bytes in memory.
-                profileInput.dwType = (uint)0x00000001;
+                profileInput.dwType = 0x00000001;
                 profileInput.pProfileData = inputIcm;
                 // The size counts the terminating null of the name, e.g. a 20-character path gives
                 // 21.
@@ -126,7 +126,7 @@ namespace JALNENIX.Services.Printer
 
                 //get printer
                 tagPROFILE profileOutput = new tagPROFILE();
-                profileOutput.dwType = (uint)0x00000001;
+                profileOutput.dwType = 0x00000001;
                 profileOutput.pProfileData = outputIcm;
                 profileOutput.cbDataSize = (uint)(profileOutput.pProfileData.Length + 1);
                 aProfile[1] = OpenColorProfile(ref profileOutput, 1, 1, 3);

@@ -1,4 +1,3 @@
-using IXVONO.I18N;
 using JALNENIX.Services.AppLanguages;
 using JALNENIX.Services.Printer.Models;
 using System.Drawing;
@@ -35,7 +34,7 @@ namespace JALNENIX.Services.Printer
                 if (_printer.IsPrinterConnected())
                 {
                     var printerStatus = _printer.GetPrinterStatus();
-                    _printer.PrinterModelValue.StatusText = ((I18NConverter) _appLanguagesService.ViewTextConverter).GetString("DeviceStatus", printerStatus.ToString(), _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
+                    _printer.PrinterModelValue.StatusText = _appLanguagesService.ViewTextConverter.GetString("DeviceStatus", printerStatus.ToString(), _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
                     _printer.PrinterModelValue.IsPrinting = printerStatus == Printer.PrinterStatus.STATUS_PRINTING;
                     switch (printerStatus)
                     {
@@ -73,14 +72,14 @@ namespace JALNENIX.Services.Printer
                 }
                 else if (_printer.PrinterModelValue.Status == 99)
                 {
-                    _printer.PrinterModelValue.StatusText = ((I18NConverter) _appLanguagesService.ViewTextConverter).GetString("DeviceStatus", "InvalidMedia", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
+                    _printer.PrinterModelValue.StatusText = _appLanguagesService.ViewTextConverter.GetString("DeviceStatus", "InvalidMedia", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
                     _printer.PrinterModelValue.PrintsRemaining = _printer.GetMediaCount();
                 }
                 else
                 {
                     // Disconnected otherwise: reported as offline with no prints.
                     _printer.PrinterModelValue.Status = 2;
-                    _printer.PrinterModelValue.StatusText = ((I18NConverter) _appLanguagesService.ViewTextConverter).GetString("DeviceStatus", Printer.PrinterStatus.STATUS_OFFLINE.ToString(), _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
+                    _printer.PrinterModelValue.StatusText = _appLanguagesService.ViewTextConverter.GetString("DeviceStatus", Printer.PrinterStatus.STATUS_OFFLINE.ToString(), _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
                     _printer.PrinterModelValue.PrintsRemaining = 0;
                 }
 
