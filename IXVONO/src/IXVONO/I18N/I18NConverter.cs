@@ -477,14 +477,14 @@ namespace IXVONO.I18N
                 // language only ("Base.fr.txt"), then the base file "Base.txt" opened once in the
                 // constructor. For the invariant culture, ci.Name is empty, so this yields
                 // "Base..txt".
-                string texttranslation = string.Format("{0}.{1}.txt", basefile, ci.Name);
-                string lantextaccount = string.Format("{0}.{1}.txt", basefile, ci.TwoLetterISOLanguageName);
-                if (File.Exists(texttranslation))
-                    ciReader = new ResourceFile(texttranslation);
-                if (File.Exists(lantextaccount))
-                    lanciReader = new ResourceFile(lantextaccount);
-                ResourceFile[] value = new ResourceFile[] { ciReader, lanciReader };
-                resources[ci] = value;
+                string culcodetext = string.Format("{0}.{1}.txt", basefile, ci.Name);
+                string lantext = string.Format("{0}.{1}.txt", basefile, ci.TwoLetterISOLanguageName);
+                if (File.Exists(culcodetext))
+                    ciReader = new ResourceFile(culcodetext);
+                if (File.Exists(lantext))
+                    lanciReader = new ResourceFile(lantext);
+                ResourceFile[] readers = new ResourceFile[] { ciReader, lanciReader };
+                resources[ci] = readers;
             }
             else// The culture is already in the resources table.
             {
