@@ -134,14 +134,14 @@ namespace IXVONO.I18N
         /// Either the value for the given key in the current culture or an empty string if
         /// the key was not found.
         /// </returns>
-        public string GetString(string section, string key, System.Globalization.CultureInfo ci)
+        public string GetString(string section, string key, CultureInfo ci)
         {
             bool found = false;
             // It should not be necessary to return the 'found' boolean here if using
             // I18N's own converters.
             return FormatSpecialCharacters(ResourceManager.GetValue(section, key, ci, out found));
         }
-        public string GetString(string section, string key, System.Globalization.CultureInfo ci, out bool found)
+        public string GetString(string section, string key, CultureInfo ci, out bool found)
         {
             found = false;
             // Found reports whether any file in the fallback chain held the key. This tells an
@@ -223,8 +223,7 @@ namespace IXVONO.I18N
             {
                 // The returned Hashtable is the live table held in the cache, so any change a
                 // caller makes to it affects later lookups.
-                Hashtable sub_tbl = (Hashtable)m_MasterTable[s];
-                return sub_tbl;
+                return (Hashtable)m_MasterTable[s];
             }
 
             return tbl;
@@ -471,7 +470,6 @@ namespace IXVONO.I18N
                 if (!folder.EndsWith(slash))
                     folder += slash;
                 string basefile = string.Format("{0}{1}", folder, m_sBaseName);
-                string basetext = string.Format("{0}.txt", basefile);
 
                 // The lookup order is three files: exact culture first ("Base.fr-CA.txt"), then
                 // language only ("Base.fr.txt"), then the base file "Base.txt" opened once in the
@@ -533,7 +531,6 @@ namespace IXVONO.I18N
                 if (!folder.EndsWith(slash))
                     folder += slash;
                 string basefile = string.Format("{0}{1}", folder, m_sBaseName);
-                string lanfile = string.Format("{0}.txt", basefile);
 
                 string culcodetext = string.Format("{0}.{1}.txt", basefile, ci.Name);
                 string lantext = string.Format("{0}.{1}.txt", basefile, ci.TwoLetterISOLanguageName);
