@@ -54,7 +54,7 @@ namespace MarkupExtensions
                 // This placeholder is returned when lookup fails or Section, Key or the resolved
                 // key is missing. For example, Section "Main" with Key "Title" gives
                 // "Main=Title[k]".
-                return Section?.ToString() + "=" + Key?.Path + "[k]";
+                return Section + "=" + Key?.Path + "[k]";
             }
         }
         protected FrameworkElement TargetControl { get; private set; }
@@ -224,16 +224,15 @@ namespace MarkupExtensions
         protected virtual void TargetControl_Unloaded(object sender, RoutedEventArgs e)
         {
             FrameworkElement sen = sender as FrameworkElement;
-            DependencyProperty dependencyProperty = _targetProperty;
             // The binding is cleared on the property the extension is set on: the Run's own text
             // in the Run case (sender is then its parent), else that property of sender.
             DependencyObject target = (DependencyObject)_targetRun ?? sen;
 
-            if (dependencyProperty != null) {  
-                BindingOperations.ClearBinding(target, dependencyProperty);
+            if (_targetProperty != null) {  
+                BindingOperations.ClearBinding(target, _targetProperty);
                 // Reading Value here also records CurrentCulture. TargetControl_Loaded compares
                 // against it.
-                target.SetValue(dependencyProperty, Value);
+                target.SetValue(_targetProperty, Value);
             }
             else if (log != null) log.Debug("I18nBaseExtension: Unknown FrameworkElement Type");
 
@@ -251,16 +250,14 @@ namespace MarkupExtensions
         {
             FrameworkElement sen = sender as FrameworkElement;
 
-            DependencyProperty dependencyProperty = _targetProperty;
-
-            if (dependencyProperty != null)
+            if (_targetProperty != null)
             {
                 Binding binding = new Binding("Value")
                 {
                     Source = this,
                     Mode = BindingMode.OneWay,
                 };
-                BindingOperations.SetBinding((DependencyObject)_targetRun ?? sen, dependencyProperty, binding);
+                BindingOperations.SetBinding((DependencyObject)_targetRun ?? sen, _targetProperty, binding);
             }
             else if (log != null) log.Debug("I18nBaseExtension: Unknown FrameworkElement Type");
 
@@ -333,8 +330,7 @@ namespace MarkupExtensions
                             for (int i = 0; i < _propertyInfos.Length; i++)
                                 parameters[i] = _propertyInfos[i] == null ? string.Format("{{{0}}}", i) : _propertyInfos[i].GetValue(_propertyHosts[i]).ToString();
                             string translation = Converter.GetString(Section, Key, CurrentCulture);
-                            object[] parametersFormat = parameters;
-                            return string.Format(translation, parametersFormat);
+                            return string.Format(translation, parameters);
                         }
                         catch (FormatException)
                         {
@@ -505,14 +501,13 @@ namespace MarkupExtensions
         protected virtual void TargetControl_Unloaded(object sender, RoutedEventArgs e)
         {
             FrameworkElement sen = sender as FrameworkElement;
-            DependencyProperty dependencyProperty = _targetProperty;
             // As in I18nBaseExtension, the property the extension is set on is the one fixed.
             DependencyObject target = (DependencyObject)_targetRun ?? sen;
 
-            if (dependencyProperty != null) {  
-                BindingOperations.ClearBinding(target, dependencyProperty);
+            if (_targetProperty != null) {  
+                BindingOperations.ClearBinding(target, _targetProperty);
                 // The current text is kept as a fixed value while the control is detached.
-                target.SetValue(dependencyProperty, Value);
+                target.SetValue(_targetProperty, Value);
             }
             else if (log != null) log.Debug("I18nBaseExtension: Unknown FrameworkElement Type");
 
@@ -530,14 +525,12 @@ namespace MarkupExtensions
         {
             FrameworkElement sen = sender as FrameworkElement;
 
-            DependencyProperty dependencyProperty = _targetProperty;
-
-            if (dependencyProperty != null)
+            if (_targetProperty != null)
             {
                 Binding binding = new Binding("Value");
                 binding.Source = this;
                 binding.Mode = BindingMode.OneWay;
-                BindingOperations.SetBinding((DependencyObject)_targetRun ?? sen, dependencyProperty, binding);
+                BindingOperations.SetBinding((DependencyObject)_targetRun ?? sen, _targetProperty, binding);
             }
             else if (log != null) log.Debug("I18nBaseExtension: Unknown FrameworkElement Type");
 
