@@ -1,4 +1,4 @@
-// Tests of the version tool (010): runs the built JALNENIX.Version.dll, which the project reference
+// Tests of the version tool (JALNENIX.Version): runs the built JALNENIX.Version.dll, which the project reference
 // places in this test's output folder.
 using System;
 using System.Diagnostics;
