@@ -94,7 +94,7 @@ namespace JALNENIX
                 return;
 
             // idle timeout should not work on the homeview, unless the password dialog is on
-            if (ViewManager.IsActive(_regionManager, RegionTokens.HomeRegion, UserModule.HomeView) && !ViewManager.IsActive(_regionManager, RegionTokens.DialogRegion, UserModule.PassportView)) return;
+            if (ViewManager.IsActive(_regionManager, RegionTokens.HomeRegion, UserModule.HomeView) && !ViewManager.IsActive(_regionManager, RegionTokens.DialogRegion, UserModule.PasswordView)) return;
 
             // AcceptTimeout is in seconds. With a value of 60, the kiosk returns home on the first
             // tick after more than 60 seconds without a mouse move.

@@ -26,10 +26,7 @@ namespace JALNENIX.Modules.User
         public static string ImageSelectionView => nameof(Views.ImageSelectionView);
         public static string SettingsView=> nameof(Views.SettingsView);
         public static string TemplatesView => nameof(Views.TemplatesView);
-        /// <summary>
-        /// The value is "TemplateEditView", not the property's own name.
-        /// </summary>
-        public static string TemplateEditViewView => nameof(Views.TemplateEditView);
+        public static string TemplateEditView => nameof(Views.TemplateEditView);
         public static string HomeView => nameof(Views.HomeView);
         public static string PrintQueueView => nameof(Views.PrintQueueView);
         public static string MaintenanceView => nameof(Views.MaintenanceView);
@@ -37,11 +34,7 @@ namespace JALNENIX.Modules.User
         public static string WebBrowserView => nameof(Views.WebBrowserView);
         public static string HelpVideosView => nameof(Views.HelpVideosView);
         public static string VideoView => nameof(Views.VideoView);
-        /// <summary>
-        /// The value is "PasswordView". The idle check uses it to detect the password dialog in
-        /// DialogRegion.
-        /// </summary>
-        public static string PassportView => nameof(Views.PasswordView);
+        public static string PasswordView => nameof(Views.PasswordView);
         public static string SdCardView => nameof(Views.SdCardView);
         public static string BrandView => nameof(Views.BrandView);
         public static string TextInputView => nameof(Views.TextInputView);

@@ -45,7 +45,7 @@ namespace JALNENIX.Modules.User.ViewModels
             // The key is the type's full name, and the receiving view must look it up the same
             // way.
             parameters.Add(typeof(PasswordNavParam).ToString(), navParams);
-            _regionManager.RequestNavigate(RegionTokens.DialogRegion.ToString(), UserModule.PassportView, parameters);
+            _regionManager.RequestNavigate(RegionTokens.DialogRegion.ToString(), UserModule.PasswordView, parameters);
         }
 
         private void OnConfirmationPassword(bool response)

@@ -229,7 +229,7 @@ namespace JALNENIX.Modules.User.ViewModels
             };
             navigationParameters.Add(typeof(PasswordNavParam).ToString(), passwordNavParam);
 
-            _regionManager.RequestNavigate(RegionTokens.DialogRegion.ToString(), UserModule.PassportView, navigationParameters);
+            _regionManager.RequestNavigate(RegionTokens.DialogRegion.ToString(), UserModule.PasswordView, navigationParameters);
         }
         private void OnExitAdmin()
         {
@@ -514,7 +514,7 @@ namespace JALNENIX.Modules.User.ViewModels
             };
             navigationParameters.Add(typeof(PasswordNavParam).ToString(), passwordNavParam);
 
-            _regionManager.RequestNavigate(RegionTokens.DialogRegion.ToString(), UserModule.PassportView, navigationParameters);
+            _regionManager.RequestNavigate(RegionTokens.DialogRegion.ToString(), UserModule.PasswordView, navigationParameters);
         }
         public void ResetPassword()
         {

@@ -100,7 +100,7 @@ namespace JALNENIX.Modules.User.ViewModels
                     _userSettingsService.UserSettingsModelValue.AdminPassword = password;
                     _userSettingsService.SaveUserSettings();
                     _responseCallback?.Invoke(true);
-                    ViewManager.Deactivate(_regionManager, RegionTokens.DialogRegion, UserModule.PassportView);
+                    ViewManager.Deactivate(_regionManager, RegionTokens.DialogRegion, UserModule.PasswordView);
                 }
                 else
                 {
@@ -114,7 +114,7 @@ namespace JALNENIX.Modules.User.ViewModels
                     else
                     {
                         _responseCallback?.Invoke(true);
-                        ViewManager.Deactivate(_regionManager, RegionTokens.DialogRegion, UserModule.PassportView);
+                        ViewManager.Deactivate(_regionManager, RegionTokens.DialogRegion, UserModule.PasswordView);
                     }
                 }
             }
@@ -123,7 +123,7 @@ namespace JALNENIX.Modules.User.ViewModels
         private void OnBack()
         {
             _responseCallback?.Invoke(false);
-            ViewManager.Deactivate(_regionManager, RegionTokens.DialogRegion, UserModule.PassportView);
+            ViewManager.Deactivate(_regionManager, RegionTokens.DialogRegion, UserModule.PasswordView);
         }
 
         /// <summary>

@@ -107,7 +107,7 @@ namespace JALNENIX.Modules.User.ViewModels
                 {typeof(TemplateLayoutNavParam).ToString(), new TemplateLayoutNavParam(model)}
             };
 
-            _regionManager.RequestNavigate(RegionTokens.HomeRegion.ToString(), UserModule.TemplateEditViewView, navParams);
+            _regionManager.RequestNavigate(RegionTokens.HomeRegion.ToString(), UserModule.TemplateEditView, navParams);
         }
     }
 }
