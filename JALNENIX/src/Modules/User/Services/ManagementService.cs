@@ -119,7 +119,7 @@ namespace JALNENIX.Modules.User.Services
             }
         }
 
-        public void StopDriverService()
+        public void StopDriveService()
         {
             // This only requests cancellation. The watchers stop in the completed handler once the
             // loop sees the flag, within about 200 ms.

@@ -1092,7 +1092,7 @@ namespace JALNENIX.Modules.User.Services
 
         public void StopDriveMonitorService()
         {
-            _managementService.StopDriverService();
+            _managementService.StopDriveService();
         }
 
         public Task<HardwareInfoModel> GetHardwareInfo()
