@@ -71,7 +71,7 @@ namespace JALNENIX.Tests.Program.Settings
             Assert.Equal(3, stored.PrintCopies);
             Assert.Equal(Biometrics.High, stored.BiometricsValue);
             Assert.Equal(Biometrics.High, _settingsService.SettingsModelValue.BiometricsValue);
-            Assert.Equal(new[] { "UpdateQty", "UpdateBiometrics", "UpdateUserPhotoImageProcessingSettingsAsync" }, _userServiceCalls);
+            Assert.Equal(new[] { "UpdateQty", "UpdateBiometrics", "UpdateUserPhotoImageProcessingSettings" }, _userServiceCalls);
 
             // Further edits stay on the screen's copy until the next save.
             _viewModel.SettingsModelValue.PrintCopies = 4;
@@ -89,7 +89,7 @@ namespace JALNENIX.Tests.Program.Settings
             public void UpdateQty() => Calls.Add(nameof(UpdateQty));
             public void UpdateBiometrics() => Calls.Add(nameof(UpdateBiometrics));
             public void UpdateEzShare() => Calls.Add(nameof(UpdateEzShare));
-            public void UpdateUserPhotoImageProcessingSettingsAsync() => Calls.Add(nameof(UpdateUserPhotoImageProcessingSettingsAsync));
+            public void UpdateUserPhotoImageProcessingSettings() => Calls.Add(nameof(UpdateUserPhotoImageProcessingSettings));
 
             public bool IsCameraConnected => throw new NotImplementedException();
             public string AppVersion => throw new NotImplementedException();

@@ -66,10 +66,7 @@ namespace JALNENIX.Modules.User.Services
 
         Task<HardwareInfoModel> GetHardwareInfo();
 
-        /// <summary>
-        /// Despite the Async suffix, this returns void, so callers cannot await its completion.
-        /// </summary>
-        void UpdateUserPhotoImageProcessingSettingsAsync();
+        void UpdateUserPhotoImageProcessingSettings();
 
         void TestPrint();
 

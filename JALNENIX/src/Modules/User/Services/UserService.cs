@@ -719,7 +719,7 @@ namespace JALNENIX.Modules.User.Services
             }
         }
 
-        public void UpdateUserPhotoImageProcessingSettingsAsync()
+        public void UpdateUserPhotoImageProcessingSettings()
         {
             foreach (var model in UserPhotos)
             {
@@ -1223,7 +1223,7 @@ namespace JALNENIX.Modules.User.Services
         private void OnBrand()
         {
             UpdateBiometrics();
-            UpdateUserPhotoImageProcessingSettingsAsync();
+            UpdateUserPhotoImageProcessingSettings();
             _maxNumberImages = _ezCardService.Settings.AutoDownload ? _settingsService.SettingsModelValue.MaxNumberDownloadImages : _userSettingsService.UserSettingsModelValue.MaxNumberImages;
         }
 

@@ -149,7 +149,7 @@ namespace JALNENIX.Modules.User.ViewModels
                 current.BrightnessContrast != previous.BrightnessContrast || current.BlackAndWhite != previous.BlackAndWhite ||
                 current.DisplayProcessingResults != previous.DisplayProcessingResults)
             {
-                _userService.UpdateUserPhotoImageProcessingSettingsAsync();
+                _userService.UpdateUserPhotoImageProcessingSettings();
             }
 
             if (current.MaxNumberDownloadImages != previous.MaxNumberDownloadImages || current.AutoProcess != previous.AutoProcess)
