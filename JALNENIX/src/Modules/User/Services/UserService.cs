@@ -527,7 +527,7 @@ namespace JALNENIX.Modules.User.Services
             if (userPhotoModel.PrintImage && CurrentProductModel.Id == "Generic.Print_4.5x6")
             {
                 var media = _printerService.GetMediaType();
-                if (media != 58 && media != 59)
+                if (media != PaperTypes.CSP_4P5x6 && media != PaperTypes.CSP_4P5x8)
                 {
                     UserPhotoModelsPrinting.RemoveAt(0);
                     UpdatePrintQueue(userPhotoModel, PrintStatus.Failed);
@@ -653,15 +653,15 @@ namespace JALNENIX.Modules.User.Services
                             testPrintImageFile = ResourceFileExt.GetResourceFilePath("./Res/TestPrints/1.png");
                             // Media types 58 and 59 use a different test image for each printer
                             // type.
-                            if (mediaType == 58 ||
-                                mediaType == 59)
+                            if (mediaType == PaperTypes.CSP_4P5x6 ||
+                                mediaType == PaperTypes.CSP_4P5x8)
                                 testPrintImageFile = ResourceFileExt.GetResourceFilePath("./Res/TestPrints/2.png");
                         }
                         else
                         {
                             testPrintImageFile = ResourceFileExt.GetResourceFilePath("./Res/TestPrints/3.png");
-                            if (mediaType == 58 ||
-                                mediaType == 59)
+                            if (mediaType == PaperTypes.CSP_4P5x6 ||
+                                mediaType == PaperTypes.CSP_4P5x8)
                                 testPrintImageFile = ResourceFileExt.GetResourceFilePath("./Res/TestPrints/4.png");
                         }
 
@@ -1525,8 +1525,8 @@ namespace JALNENIX.Modules.User.Services
                 // layout size.
                 if (CurrentProductModel.Id == "Generic.Print_4x6")
                 {
-                    if (media == 58 ||
-                        media == 59)
+                    if (media == PaperTypes.CSP_4P5x6 ||
+                        media == PaperTypes.CSP_4P5x8)
                     {
                         // The indexer throws when "Generic.Print_4.5x6" is not loaded, so the null
                         // check only covers a stored null.
@@ -1676,8 +1676,8 @@ namespace JALNENIX.Modules.User.Services
             };
 
             var mediaType = _printerService.GetMediaType();
-            if (mediaType == 58 ||
-                mediaType == 59)
+            if (mediaType == PaperTypes.CSP_4P5x6 ||
+                mediaType == PaperTypes.CSP_4P5x8)
             {
                 // On media 58 or 59 the height becomes 4.5 inches at the product DPI, e.g. 300 dpi
                 // gives 1350 pixels.
