@@ -723,17 +723,17 @@ namespace JALNENIX.Modules.User.Services
         {
             foreach (var model in UserPhotos)
             {
-                void Photo() 
+                void UpdatePhoto() 
                 {
                     // A changed biometrics level is passed as the second ProcessUserPhotoAsync
                     // argument; tonal, brightness or black-and-white changes alone reprocess with
                     // false.
-                    var minLevel = model.ImageSettings.BiometricsLevel !=
+                    var biometricsLevelChanged = model.ImageSettings.BiometricsLevel !=
                                    (int) _settingsService.SettingsModelValue.BiometricsValue;
 
-                    var biometrics = (model.ImageSettings.TonalAdjustment != _settingsService.SettingsModelValue.TonalAdjustment ||
+                    var settingsChanged = (model.ImageSettings.TonalAdjustment != _settingsService.SettingsModelValue.TonalAdjustment ||
                                      model.ImageSettings.BrightnessContrast != _settingsService.SettingsModelValue.BrightnessContrast ||
-                                     model.ImageSettings.BlackAndWhite != _settingsService.SettingsModelValue.BlackAndWhite) || minLevel;
+                                     model.ImageSettings.BlackAndWhite != _settingsService.SettingsModelValue.BlackAndWhite) || biometricsLevelChanged;
 
 
                     model.ImageSettings.TonalAdjustment = _settingsService.SettingsModelValue.TonalAdjustment;
@@ -744,19 +744,18 @@ namespace JALNENIX.Modules.User.Services
                     model.UpdateDisplayProcessingResults();
 
                     // Process Photo Async
-                    if (biometrics)
+                    if (settingsChanged)
                     {
                         model.IsLoading = true;
 
-                        // The task is started and not awaited; IsCompletedSuccessfully only reads
-                        // its current state.
-                        var process = ProcessUserPhotoAsync(model, minLevel).IsCompletedSuccessfully;
+                        // The task is started and not awaited.
+                        _ = ProcessUserPhotoAsync(model, biometricsLevelChanged);
                     }
                 }
 
                 // Each photo is updated on its own thread-pool task, so the order in which photos
                 // update is not fixed.
-                Task.Run(() => Photo());
+                Task.Run(() => UpdatePhoto());
             }
         }
 
@@ -1238,18 +1237,18 @@ namespace JALNENIX.Modules.User.Services
             if (IsImageSelectionActive)
                 return;
 
-            var fileInfoes = new List<FileInfo>();
+            var fileInfos = new List<FileInfo>();
             // Looks in DCIM first and falls back to the drive root.
             var driveRootDirectory = new DirectoryInfo(value.Name + "\\DCIM");
 
             if(!driveRootDirectory.Exists)
                 driveRootDirectory = new DirectoryInfo(value.Name + "\\");
             
-            GetFilesRecursive(driveRootDirectory, fileInfoes);
+            GetFilesRecursive(driveRootDirectory, fileInfos);
 
-            if (fileInfoes.Any())
+            if (fileInfos.Any())
             {
-                var sortedFiles = fileInfoes.OrderByDescending(f => f.LastWriteTime).ToList();
+                var sortedFiles = fileInfos.OrderByDescending(f => f.LastWriteTime).ToList();
 
                 // Only the newest _maxNumberImages files by write time are offered.
                 if (sortedFiles.Count > _maxNumberImages)
@@ -1385,7 +1384,7 @@ namespace JALNENIX.Modules.User.Services
 
         private void OnCurrentProductChanged(ProductModel productModel)
         {
-             void Brand() 
+            void UpdateProduct() 
             {
                 // Products already load
                 if (_productService.ProductModels.ContainsKey(productModel.Id))
@@ -1413,13 +1412,13 @@ namespace JALNENIX.Modules.User.Services
                                 photo.ImageSettings.PreProcessedFile = null;
 
                             // Process Photo Async
-                            var process = ProcessUserPhotoAsync(photo, true).IsCompletedSuccessfully;
+                            _ = ProcessUserPhotoAsync(photo, true);
                         });
                     }
                 }
             }
 
-            Task.Run(() => Brand());
+            Task.Run(() => UpdateProduct());
         }
 
         private void CameraStatus_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -1429,33 +1428,33 @@ namespace JALNENIX.Modules.User.Services
 
         private void UpdateFlashAirStatus(string propertyName)
         {
-            IWifiCardService _cardService = null;
+            IWifiCardService cardService = null;
             if (_userSettingsService.SDCardModelValue.SDCard == SDCardType.FlashAir)
             {
-                _cardService = _flashAirService;
+                cardService = _flashAirService;
             }
             else if (_userSettingsService.SDCardModelValue.SDCard == SDCardType.EZShare)
             {
-                _cardService = _ezCardService;
+                cardService = _ezCardService;
             }
 
-            if (_cardService == null)
+            if (cardService == null)
                 return;
 
             if (propertyName == "IsConnected")
             {
                 // Notifies only on a change of state, so repeated events with the same value stay
                 // silent.
-                if (!IsCameraConnected && _cardService.Status.IsConnected)
+                if (!IsCameraConnected && cardService.Status.IsConnected)
                 {
-                    _loggerFacade.Info($"Camera connected: {_cardService.Status.IsConnected}");
-                    IsCameraConnected = _cardService.Status.IsConnected;
+                    _loggerFacade.Info($"Camera connected: {cardService.Status.IsConnected}");
+                    IsCameraConnected = cardService.Status.IsConnected;
                     DisplayNotification(
                         _appLanguagesService.ViewTextConverter.GetString("Notifications", "CameraConnected",
                             _appLanguagesService.CurrentAppSupportedLang.CultureInfo));
                     _eventAggregator.GetEvent<PlaySoundNotificationEvent>()
                         .Publish(NotificationSound.CameraConnected);
-                } else if (IsCameraConnected && !_cardService.Status.IsConnected)
+                } else if (IsCameraConnected && !cardService.Status.IsConnected)
                 {
                     IsCameraConnected = false;
                     DisplayNotification(
@@ -1466,13 +1465,13 @@ namespace JALNENIX.Modules.User.Services
                 }
             } else if (propertyName == "IsDownloading")
             {
-                var text = _cardService.Status.IsDownloading
+                var text = cardService.Status.IsDownloading
                     ? _appLanguagesService.ViewTextConverter.GetString("Notifications", "DownloadImages",
                         _appLanguagesService.CurrentAppSupportedLang.CultureInfo)
                     : _appLanguagesService.ViewTextConverter.GetString("Notifications", "DownloadComplete",
                         _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
 
-                if (_cardService.Status.IsDownloading)
+                if (cardService.Status.IsDownloading)
                 {
                     _eventAggregator.GetEvent<PlaySoundNotificationEvent>()
                         .Publish(NotificationSound.ImageDownloading);
