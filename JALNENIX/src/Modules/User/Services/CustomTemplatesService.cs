@@ -98,10 +98,9 @@ namespace JALNENIX.Modules.User.Services
         {
             var customTemplates = Deserialize(_filename);
 
-            // Non-short-circuit &, but both operands are plain values, so it acts like &&. With
-            // defaultValue false, a failed read returns null; Save relies on this to check the
-            // file.
-            if (customTemplates == null & defaultValue)
+            // With defaultValue false, a failed read returns null; Save relies on this to check
+            // the file.
+            if (customTemplates == null && defaultValue)
             {
                 customTemplates = Deserialize(_filename.GetBackupFile()) ?? new Dictionary<string, TemplateLayoutModel>();
             }

@@ -2,7 +2,6 @@ using JALNENIX.Modules.User.Models;
 using JALNENIX.Services.Extensions;
 using JALNENIX.Services.ImageProcessing;
 using System;
-using System.Collections;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -37,7 +36,7 @@ namespace JALNENIX.Modules.User.Services
         private readonly FileSystemWatcher _watcher;
         private readonly FileSystemWatcher _ezShareWatcher;
 
-        public SessionImageService(IUserSettingsService userSettingsService, ISettingsService iSettingsService, IImageProcessing imageProcessing)
+        public SessionImageService(IUserSettingsService userSettingsService, ISettingsService settingsService, IImageProcessing imageProcessing)
         {
             _userSettingsService = userSettingsService;
             _imageProcessing = imageProcessing;
@@ -48,7 +47,7 @@ namespace JALNENIX.Modules.User.Services
             {
                 // When deletion is enabled, top-level files are removed except those with the
                 // exact lowercase .mrk extension.
-                if (iSettingsService.SettingsModelValue.ImageDeletion) // settings
+                if (settingsService.SettingsModelValue.ImageDeletion) // settings
                 {
                     foreach (var file in SessionDir.GetFiles())
                     {
@@ -154,7 +153,7 @@ namespace JALNENIX.Modules.User.Services
             _watcher.EnableRaisingEvents = true;
 
             // EzShareDir
-            BindingOperations.EnableCollectionSynchronization((IEnumerable)EzShareImageFiles, _lockEzShare);
+            BindingOperations.EnableCollectionSynchronization(EzShareImageFiles, _lockEzShare);
 
             // Paths are sorted in descending ordinal string order.
             foreach(var fileName in Directory.EnumerateFiles(_ezShareDirectory, @"*.jpg", SearchOption.AllDirectories).ToList().OrderByDescending(x => x).ToList())

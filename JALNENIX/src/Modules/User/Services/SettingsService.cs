@@ -103,9 +103,7 @@ namespace JALNENIX.Modules.User.Services
         /// </summary>
         private SettingsModel Load(bool defaultValue)
         {
-            SettingsModel settingsModel = null;
-
-            settingsModel = Deserialize(_file);
+            SettingsModel settingsModel = Deserialize(_file);
             if (settingsModel == null && defaultValue == true)
             {
                 //It is possible the main file was lost or corrupted, so load the backup
@@ -246,17 +244,17 @@ namespace JALNENIX.Modules.User.Services
         {
             // Returns false when the brand list is unavailable or has no entry with this name;
             // with duplicate names only the first entry counts.
-            BrandSettingsModel brandSettingsModels = this._userSettingsService?.CurrentBrandSettingsModels?.FirstOrDefault(x => x.Name == name);
-            return brandSettingsModels != null && brandSettingsModels.IsVisible;
+            BrandSettingsModel brandSettingsModel = this._userSettingsService?.CurrentBrandSettingsModels?.FirstOrDefault(x => x.Name == name);
+            return brandSettingsModel != null && brandSettingsModel.IsVisible;
         }
 
         private string GetValue(string name)
         {
             // Only the first entry with a matching name is used.
-            BrandSettingsModel brandSettingsModels = _userSettingsService?.CurrentBrandSettingsModels?.FirstOrDefault(x => x.Name == name);
-            if (brandSettingsModels != null)
+            BrandSettingsModel brandSettingsModel = _userSettingsService?.CurrentBrandSettingsModels?.FirstOrDefault(x => x.Name == name);
+            if (brandSettingsModel != null)
             {
-                return brandSettingsModels.Value;
+                return brandSettingsModel.Value;
             }
             return "";
         }
