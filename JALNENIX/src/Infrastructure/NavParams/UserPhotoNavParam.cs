@@ -9,9 +9,9 @@ namespace JALNENIX.Infrastructure.NavParams
     {
         public UserPhotoNavParam(Guid objectId)
         {
-            UserPhotoModel = objectId;
+            ObjectId = objectId;
         }
 
-        public Guid UserPhotoModel { get; set; }
+        public Guid ObjectId { get; set; }
     }
 }

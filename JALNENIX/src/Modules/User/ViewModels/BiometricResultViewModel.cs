@@ -121,7 +121,7 @@ namespace JALNENIX.Modules.User.ViewModels
             var model = parameter.Value as UserPhotoNavParam;
             if (model != null)
             {
-                CurrentUserPhotoModel = _userService.GetUserPhotoModelByObjectId(model.UserPhotoModel);
+                CurrentUserPhotoModel = _userService.GetUserPhotoModelByObjectId(model.ObjectId);
                 EditCommand.RaiseCanExecuteChanged();
                 PrintCommand.RaiseCanExecuteChanged();
                 CopyCommand.RaiseCanExecuteChanged();

@@ -379,7 +379,7 @@ namespace JALNENIX.Modules.User.ViewModels
             var param = navigationContext.Parameters.First();
             if(param.Value is UserPhotoNavParam navParam)
             {
-                CurrentUserPhotoModel = _userService.GetUserPhotoModelByObjectId(navParam.UserPhotoModel);
+                CurrentUserPhotoModel = _userService.GetUserPhotoModelByObjectId(navParam.ObjectId);
 
                 Title = $"{((I18NConverter)_appLanguagesService.ViewTextConverter).GetString("Edit", "Title", _appLanguagesService.CurrentAppSupportedLang.CultureInfo)} ({CurrentUserPhotoModel.DisplayFilename})";
 

@@ -83,7 +83,7 @@ namespace JALNENIX.Modules.User.ViewModels
             var parameters = navigationContext.Parameters.First();
             if (parameters.Value is UserPhotoNavParam param)
             {
-                CurrentUserPhotoModel = _userService.GetUserPhotoModelByObjectId(param.UserPhotoModel);
+                CurrentUserPhotoModel = _userService.GetUserPhotoModelByObjectId(param.ObjectId);
                 PrintBitmapSource = _imageProcessingService.ConvertToBitmapSource(_userService.GetFinalPrintImage(CurrentUserPhotoModel));
                 // These are raised explicitly because the setters stay silent when the service
                 // returns the same instances as before.
