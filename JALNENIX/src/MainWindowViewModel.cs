@@ -75,11 +75,11 @@ namespace JALNENIX
         private void OnWindowLoaded()
         {
             var userService = CommonServiceLocator.ServiceLocator.Current.GetInstance<IUserService>();
-            var settingsService = CommonServiceLocator.ServiceLocator.Current.GetInstance<IUserSettingsService>();
+            var userSettingsService = CommonServiceLocator.ServiceLocator.Current.GetInstance<IUserSettingsService>();
             var generalSettingsService= CommonServiceLocator.ServiceLocator.Current.GetInstance<ISettingsService>();
 
             // The test print is skipped when the start follows a scheduled reboot.
-            if (!settingsService.IsScheduledReboot())
+            if (!userSettingsService.IsScheduledReboot())
                 userService.TestPrint();
             userService.LoadSessionImages();
             SystemHelper.SetBrightness(generalSettingsService.SettingsModelValue.ScreenBrightness);

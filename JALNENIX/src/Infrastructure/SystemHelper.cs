@@ -62,8 +62,8 @@ namespace JALNENIX.Infrastructure
                     SetRegistryValue("Win8DpiScaling", 1);
                     SetRegistryValue("LogPixels", value);
 
-                    Process compileProcess = new Process { StartInfo = { FileName = "shutdown.exe", Arguments = "-r -t 00", UseShellExecute = false, WindowStyle = ProcessWindowStyle.Minimized } };
-                    compileProcess.Start();
+                    Process shutdownProcess = new Process { StartInfo = { FileName = "shutdown.exe", Arguments = "-r -t 00", UseShellExecute = false, WindowStyle = ProcessWindowStyle.Minimized } };
+                    shutdownProcess.Start();
 
                     return true;
                 }
