@@ -95,7 +95,6 @@ namespace JALNENIX
                 _loggerFacade?.Fatal(e.Exception, "Application has error {0}");
 
                 e.Handled = true;
-                _errorExit = true;
                 Shutdown();
             }
         }

@@ -112,7 +112,6 @@ namespace JALNENIX.Infrastructure.Controls
 
         private static void OnCurrentRotateValuePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            int oldRotateValue = (int)d.GetValue(CurrentRotateValueProperty);
             var zoomBorderInstance = d as ZoomBorder;
             if (zoomBorderInstance != null)
             {
@@ -135,8 +134,7 @@ namespace JALNENIX.Infrastructure.Controls
             // nothing to rotate, as for the matrix above.
             if (this.Child == null)
                 return;
-            var istantTransform = ((MatrixTransform)this.Child.RenderTransform).Matrix;
-            var matrix0 = istantTransform;
+            var matrix0 = ((MatrixTransform)this.Child.RenderTransform).Matrix;
             var x = DefaultCropW / 2d;
             var y = DefaultCropH / 2d;
             matrix0.RotateAt(primitiveChange, x, y);
@@ -144,9 +142,7 @@ namespace JALNENIX.Infrastructure.Controls
 
             CurrentTransformMatrix = matrix0;
 
-            var matrixTransform = (MatrixTransform)((Decorator)this).Child.RenderTransform;
             System.Windows.Rect containerRect = new System.Windows.Rect(((FrameworkElement)Parent).RenderSize);
-            var b = matrixTransform.TransformBounds(new System.Windows.Rect(((Decorator)this).Child.RenderSize));
 
             // Ensure that border rect is always inside container
             System.Windows.Point Start = new System.Windows.Point(0, 0);
@@ -244,7 +240,6 @@ namespace JALNENIX.Infrastructure.Controls
 
                 // Ensure that border rect is always inside container
                 System.Windows.Rect ParentRect = new System.Windows.Rect(((FrameworkElement)e.ManipulationContainer).RenderSize);
-                var b = ((MatrixTransform)((Decorator)this).Child.RenderTransform).TransformBounds(new System.Windows.Rect(((Decorator)this).Child.RenderSize));
                 System.Windows.Point Start = new System.Windows.Point(0, 0);
                 System.Windows.Point End = new System.Windows.Point(ImageWidth, 0);
                 System.Windows.Point End2 = new System.Windows.Point(0, ImageHeight);
