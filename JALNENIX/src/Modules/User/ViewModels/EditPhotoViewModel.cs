@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
-using IXVONO.I18N;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -381,7 +380,7 @@ namespace JALNENIX.Modules.User.ViewModels
             {
                 CurrentUserPhotoModel = _userService.GetUserPhotoModelByObjectId(navParam.UserPhotoModel);
 
-                Title = $"{((I18NConverter)_appLanguagesService.ViewTextConverter).GetString("Edit", "Title", _appLanguagesService.CurrentAppSupportedLang.CultureInfo)} ({CurrentUserPhotoModel.DisplayFilename})";
+                Title = $"{_appLanguagesService.ViewTextConverter.GetString("Edit", "Title", _appLanguagesService.CurrentAppSupportedLang.CultureInfo)} ({CurrentUserPhotoModel.DisplayFilename})";
 
                 Overlay = CurrentUserPhotoModel.PhotoOverlaySettings.Copy();
 

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using IXVONO.I18N;
 using JALNENIX.Infrastructure;
 using JALNENIX.Infrastructure.NavParams;
 using JALNENIX.Modules.User.Models;
@@ -236,7 +235,7 @@ namespace JALNENIX.Modules.User.ViewModels
             CopyingMessage(true);
             bool result = _userService.CopyToUsb(drive, CurrentUserPhotoModel);
             CopyingMessage(false);
-            _userService.DisplayNotification(((I18NConverter)_appLanguagesService.ViewTextConverter).GetString("Notifications", result ? "CopySuccess" : "CopyFailed", _appLanguagesService.CurrentAppSupportedLang.CultureInfo));
+            _userService.DisplayNotification(_appLanguagesService.ViewTextConverter.GetString("Notifications", result ? "CopySuccess" : "CopyFailed", _appLanguagesService.CurrentAppSupportedLang.CultureInfo));
             if (result)
             {
                 _eventAggregator.GetEvent<UserNotification.PubSubEvents.PlaySoundNotificationEvent>().Publish(UserNotification.PubSubEvents.NotificationSound.USBTransferComplete);

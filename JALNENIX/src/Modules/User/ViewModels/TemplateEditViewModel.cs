@@ -1,4 +1,3 @@
-using IXVONO.I18N;
 using JALNENIX.Infrastructure;
 using JALNENIX.Infrastructure.NavParams;
 using JALNENIX.Infrastructure.PubSubEvents;
@@ -209,7 +208,7 @@ namespace JALNENIX.Modules.User.ViewModels
                 {
                     // Only called once CurrentTemplateLayoutModel is set, which is why
                     // OnNavigatedTo selects the layout after assigning the model.
-                    CurrentTemplateLayoutModel.LayoutType = (int)_itemModelLayoutType.Value;
+                    CurrentTemplateLayoutModel.LayoutType = _itemModelLayoutType.Value;
                     UpdateMinMaxValue();
                     Validate();
                 }
@@ -272,7 +271,7 @@ namespace JALNENIX.Modules.User.ViewModels
             _intialize = true;
             // Loaded before UpdateMinMaxValue runs, because every range error message is formatted
             // from this text.
-            _errorMinMaxValue = ((I18NConverter)_appLanguagesService.ViewTextConverter).GetString("CustomTemplate", "ErrorMessage", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
+            _errorMinMaxValue = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", "ErrorMessage", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
             // Enumerable.First throws if the navigation carries no parameters. Only the first
             // parameter is read.
             var item = navigationContext.Parameters.First();
@@ -306,8 +305,8 @@ namespace JALNENIX.Modules.User.ViewModels
             LayoutTypes.Add(new ItemModel { DisplayText = "3", Value = 3 });
 
             MeasurementTypes = new ObservableCollection<ItemModel>();
-            MeasurementTypes.Add(new ItemModel { DisplayText = ((I18NConverter)_appLanguagesService.ViewTextConverter).GetString("CustomTemplate", $"MeasurementType_{MeasurementType.Inch.ToString()}", _appLanguagesService.CurrentAppSupportedLang.CultureInfo), Value = 0 });
-            MeasurementTypes.Add(new ItemModel { DisplayText = ((I18NConverter)_appLanguagesService.ViewTextConverter).GetString("CustomTemplate", $"MeasurementType_{MeasurementType.Millimeter.ToString()}", _appLanguagesService.CurrentAppSupportedLang.CultureInfo), Value = 1 });
+            MeasurementTypes.Add(new ItemModel { DisplayText = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", $"MeasurementType_{MeasurementType.Inch.ToString()}", _appLanguagesService.CurrentAppSupportedLang.CultureInfo), Value = 0 });
+            MeasurementTypes.Add(new ItemModel { DisplayText = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", $"MeasurementType_{MeasurementType.Millimeter.ToString()}", _appLanguagesService.CurrentAppSupportedLang.CultureInfo), Value = 1 });
 
             // The selected layout stays null if the model's LayoutType is neither 2 nor 3.
             foreach (var itemModel in LayoutTypes)
@@ -359,13 +358,13 @@ namespace JALNENIX.Modules.User.ViewModels
                 TextBoxControlViewModelMinBottomChin.InitializeMessage();
                 TextBoxControlViewModelMaxBottomChin.InitializeMessage();
             }
-            TextBoxControlViewModelName.Title = ((I18NConverter)_appLanguagesService.ViewTextConverter).GetString("CustomTemplate", "Name", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
-            TextBoxControlViewModelWidth.Title = ((I18NConverter)_appLanguagesService.ViewTextConverter).GetString("CustomTemplate", "Width", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
-            TextBoxControlViewModelHeight.Title = ((I18NConverter)_appLanguagesService.ViewTextConverter).GetString("CustomTemplate", "Height", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
-            TextBoxControlViewModelMaxTopHead.Title = ((I18NConverter)_appLanguagesService.ViewTextConverter).GetString("CustomTemplate", "MaxTopHead", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
-            TextBoxControlViewModelMinTopHead.Title = ((I18NConverter)_appLanguagesService.ViewTextConverter).GetString("CustomTemplate", "MinTopHead", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
-            TextBoxControlViewModelMinBottomChin.Title = ((I18NConverter)_appLanguagesService.ViewTextConverter).GetString("CustomTemplate", "MinBottomChin", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
-            TextBoxControlViewModelMaxBottomChin.Title = ((I18NConverter)_appLanguagesService.ViewTextConverter).GetString("CustomTemplate", "MaxBottomChin", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
+            TextBoxControlViewModelName.Title = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", "Name", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
+            TextBoxControlViewModelWidth.Title = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", "Width", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
+            TextBoxControlViewModelHeight.Title = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", "Height", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
+            TextBoxControlViewModelMaxTopHead.Title = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", "MaxTopHead", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
+            TextBoxControlViewModelMinTopHead.Title = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", "MinTopHead", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
+            TextBoxControlViewModelMinBottomChin.Title = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", "MinBottomChin", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
+            TextBoxControlViewModelMaxBottomChin.Title = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", "MaxBottomChin", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
 
             // Cleared before the first real range update and validation. Both would return early
             // while the flag is still set.
@@ -520,13 +519,13 @@ namespace JALNENIX.Modules.User.ViewModels
             double maxValue = CurrentTemplateLayoutModel.LayoutType == 2 ? Math.Round(GetValue(2.5), 2) : Math.Round(GetValue(1.6), 2);
             TextBoxControlViewModelWidth.MinValue = minValue;
             TextBoxControlViewModelWidth.MaxValue = maxValue;
-            TextBoxControlViewModelWidth.ErrorMessage = string.Format(_errorMinMaxValue, (double)minValue, (double)maxValue);
+            TextBoxControlViewModelWidth.ErrorMessage = string.Format(_errorMinMaxValue, minValue, maxValue);
 
             minValue = Math.Round(GetValue(1), 2);
             maxValue = Math.Round(GetValue(2.8), 2);
             TextBoxControlViewModelHeight.MinValue = minValue;
             TextBoxControlViewModelHeight.MaxValue = maxValue;
-            TextBoxControlViewModelHeight.ErrorMessage = string.Format(_errorMinMaxValue, (double)minValue, (double)maxValue);
+            TextBoxControlViewModelHeight.ErrorMessage = string.Format(_errorMinMaxValue, minValue, maxValue);
 
             // The head-top and chin limits scale with the height typed, which is already in the
             // current unit.
@@ -544,8 +543,8 @@ namespace JALNENIX.Modules.User.ViewModels
             TextBoxControlViewModelMinTopHead.MinValue = minValue;
             TextBoxControlViewModelMinTopHead.MaxValue = maxValue;
 
-            TextBoxControlViewModelMaxTopHead.ErrorMessage = string.Format(_errorMinMaxValue, (double)minValue, (double)maxValue);
-            TextBoxControlViewModelMinTopHead.ErrorMessage = string.Format(_errorMinMaxValue, (double)minValue, (double)maxValue);
+            TextBoxControlViewModelMaxTopHead.ErrorMessage = string.Format(_errorMinMaxValue, minValue, maxValue);
+            TextBoxControlViewModelMinTopHead.ErrorMessage = string.Format(_errorMinMaxValue, minValue, maxValue);
 
             // Chin limits run from 60% to 95% of the height. Example: a 2 in height gives 1.2 to
             // 1.9, and 50.8 mm gives 30.48 to 48.26. Both chin boxes share this range.
@@ -555,8 +554,8 @@ namespace JALNENIX.Modules.User.ViewModels
             TextBoxControlViewModelMaxBottomChin.MaxValue = maxValue;
             TextBoxControlViewModelMinBottomChin.MinValue = minValue;
             TextBoxControlViewModelMinBottomChin.MaxValue = maxValue;
-            TextBoxControlViewModelMaxBottomChin.ErrorMessage = string.Format(_errorMinMaxValue, (double)minValue, (double)maxValue);
-            TextBoxControlViewModelMinBottomChin.ErrorMessage = string.Format(_errorMinMaxValue, (double)minValue, (double)maxValue);
+            TextBoxControlViewModelMaxBottomChin.ErrorMessage = string.Format(_errorMinMaxValue, minValue, maxValue);
+            TextBoxControlViewModelMinBottomChin.ErrorMessage = string.Format(_errorMinMaxValue, minValue, maxValue);
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using JALNENIX.Infrastructure.PubSubEvents;
-using JALNENIX.Interfaces;
 using JALNENIX.Modules.User.Services;
 using JALNENIX.Services.EZShare;
 using Prism.Events;
@@ -86,9 +85,7 @@ namespace JALNENIX.Modules.User.ViewModels
         {
             CustomTemplates = _settingsService.GetBool("CustomTemplates");
 
-            // The cast throws if the injected card service does not also implement
-            // IWifiCardService.
-            ShowImageSelection = ((IWifiCardService)_eZCardService).Settings.AutoDownload;
+            ShowImageSelection = _eZCardService.Settings.AutoDownload;
 
             // Four base columns plus one per enabled entry. Both enabled gives 6, one gives 5,
             // none gives 4.
