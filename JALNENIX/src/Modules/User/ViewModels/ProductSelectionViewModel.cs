@@ -202,7 +202,7 @@ namespace JALNENIX.Modules.User.ViewModels
             // 59. It is removed from this screen's copy only, so the product service still holds
             // it and the next visit filters it again.
             var mediaType = _printerService.GetMediaType();
-            if (mediaType != 58 && mediaType != 59)
+            if (mediaType != PaperTypes.CSP_4P5x6 && mediaType != PaperTypes.CSP_4P5x8)
             {
                 var productModel = GenericProductModels.FirstOrDefault(x => x.Id == "Generic.Print_4.5x6");
                 if (productModel != null)

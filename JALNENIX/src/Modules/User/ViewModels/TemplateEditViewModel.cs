@@ -305,8 +305,8 @@ namespace JALNENIX.Modules.User.ViewModels
             LayoutTypes.Add(new ItemModel { DisplayText = "3", Value = 3 });
 
             MeasurementTypes = new ObservableCollection<ItemModel>();
-            MeasurementTypes.Add(new ItemModel { DisplayText = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", $"MeasurementType_{MeasurementType.Inch.ToString()}", _appLanguagesService.CurrentAppSupportedLang.CultureInfo), Value = 0 });
-            MeasurementTypes.Add(new ItemModel { DisplayText = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", $"MeasurementType_{MeasurementType.Millimeter.ToString()}", _appLanguagesService.CurrentAppSupportedLang.CultureInfo), Value = 1 });
+            MeasurementTypes.Add(new ItemModel { DisplayText = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", $"MeasurementType_{MeasurementType.Inch.ToString()}", _appLanguagesService.CurrentAppSupportedLang.CultureInfo), Value = (int)MeasurementType.Inch });
+            MeasurementTypes.Add(new ItemModel { DisplayText = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", $"MeasurementType_{MeasurementType.Millimeter.ToString()}", _appLanguagesService.CurrentAppSupportedLang.CultureInfo), Value = (int)MeasurementType.Millimeter });
 
             // The selected layout stays null if the model's LayoutType is neither 2 nor 3.
             foreach (var itemModel in LayoutTypes)
@@ -564,7 +564,7 @@ namespace JALNENIX.Modules.User.ViewModels
         /// </summary>
         private double GetValue(double value)
         {
-            return MeasurementTypeSelected?.Value == 1 ? value * 25.4 : value;
+            return MeasurementTypeSelected?.Value == (int)MeasurementType.Millimeter ? value * 25.4 : value;
         }
 
         /// <summary>
