@@ -850,16 +850,16 @@ namespace JALNENIX.Modules.User.ViewModels
                 // -2 in the background slot is the marker set by ResetColorAdjustCurves; it must
                 // be read here, before UpdateBackground overwrites the slot with the current
                 // value.
-                var flag = _colorValues[5] == -2;
+                var recomputeBackground = _colorValues[5] == -2;
                 // Both checks must run, not short-circuit, so that all six cached values are
                 // brought up to date in the same pass.
-                var flag2 = UpdateBackground(BackgroundAdjust);
-                var flag3 = UpdateColors(Brightness, Contrast, Red, Green, Blue);
+                var backgroundChanged = UpdateBackground(BackgroundAdjust);
+                var colorsChanged = UpdateColors(Brightness, Contrast, Red, Green, Blue);
 
                 // The edited file is rebuilt only when the background, a colour level or the
                 // black-and-white choice differs from what was last applied; otherwise null is
                 // returned and the preview keeps its current pixels.
-                if (flag2 || flag3 || (_bw != BlackAndWhite))
+                if (backgroundChanged || colorsChanged || (_bw != BlackAndWhite))
                 {
                     var userEditedFile = _sessionImageService.UserEditedDir.FullName + @"\" +
                                          CurrentUserPhotoModel.ObjectId + ".jpg";
@@ -877,7 +877,7 @@ namespace JALNENIX.Modules.User.ViewModels
                     // Background processing applies only to non-print photos and only when the
                     // background value changed; every other case starts from the pre-processed
                     // file.
-                    if ((CurrentUserPhotoModel.PrintImage == false) && flag2)
+                    if ((CurrentUserPhotoModel.PrintImage == false) && backgroundChanged)
                     {
                         ShowImageSource = false;
                         RaisePropertyChanged(nameof(ShowImageSource));
@@ -885,7 +885,7 @@ namespace JALNENIX.Modules.User.ViewModels
                         // After a reset or a load of defaults, the background value is recomputed
                         // from the original file, and writing it into both the cache and the
                         // property keeps the loop below from seeing it as a new change.
-                        if (flag)
+                        if (recomputeBackground)
                         {
                             var curves = _imageProcessing.GetColorAdjustmentCurvesRevised(_imageSettings.OriginalFile);
                             curves.Wait();
@@ -995,10 +995,10 @@ namespace JALNENIX.Modules.User.ViewModels
         /// </summary>
         private bool UpdateColors(int brightness, int contrast, int red, int green, int blue)
         {
-            var flag = false;
+            var changed = false;
             if (_colorValues[0] != brightness || _colorValues[1] != contrast || _colorValues[2] != red || _colorValues[3] != green || _colorValues[4] != blue)
             {
-                flag = true;
+                changed = true;
             }
 
             _colorValues[0] = brightness;
@@ -1006,7 +1006,7 @@ namespace JALNENIX.Modules.User.ViewModels
             _colorValues[2] = red;
             _colorValues[3] = green;
             _colorValues[4] = blue;
-            return flag;
+            return changed;
         }
 
         /// <summary>
@@ -1015,14 +1015,14 @@ namespace JALNENIX.Modules.User.ViewModels
         /// </summary>
         private bool UpdateBackground(int rgb)
         {
-            var flag = false;
+            var changed = false;
             if (_colorValues[5] != rgb)
             {
-                flag = true;
+                changed = true;
             }
 
             _colorValues[5] = rgb;
-            return flag;
+            return changed;
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace JALNENIX.Modules.User.ViewModels
         /// True only while the CollectionChanged handler is attached. OnNavigatedFrom detaches only
         /// then, so returning visits never stack handlers.
         /// </summary>
-        private bool _selectImages = false;
+        private bool _watchingEzShareFiles = false;
 
         private ObservableCollection<ImageSelectionModel> _imageSelectionModels;
 
@@ -128,9 +128,9 @@ namespace JALNENIX.Modules.User.ViewModels
         public void OnNavigatedFrom(NavigationContext navigationContext)
         {
             _userService.IsImageSelectionActive = false;
-            if (_selectImages)
+            if (_watchingEzShareFiles)
             {
-                _selectImages = false;
+                _watchingEzShareFiles = false;
                 _sessionImageService.EzShareImageFiles.CollectionChanged -= EzShareImageFiles_CollectionChanged;
             }
         }
@@ -141,7 +141,7 @@ namespace JALNENIX.Modules.User.ViewModels
         /// </summary>
         public async void OnNavigatedTo(NavigationContext navigationContext)
         {
-            _selectImages = false;
+            _watchingEzShareFiles = false;
             _userService.IsImageSelectionActive = true;
             EnableUpload = false;
             // EnableUpload may already be false, in which case the setter raises nothing. This
@@ -166,7 +166,7 @@ namespace JALNENIX.Modules.User.ViewModels
                 }
                 else
                 {
-                    _selectImages = true;
+                    _watchingEzShareFiles = true;
                     // Subscribed before the snapshot is taken, so downloads that arrive while the
                     // initial load runs are added too, and OnNavigatedFrom during the load detaches
                     // it.

@@ -33,7 +33,7 @@ namespace JALNENIX.Modules.User.ViewModels
         /// Validate do nothing during that time, so half-filled fields are neither written back nor
         /// flagged.
         /// </summary>
-        private bool _intialize = false;
+        private bool _initializing = false;
         private string _errorMinMaxValue;
 
         /// <summary>
@@ -268,7 +268,7 @@ namespace JALNENIX.Modules.User.ViewModels
         {
             // Set before any field or selection is assigned and cleared only at the end, so the
             // setters below do not trigger validation midway.
-            _intialize = true;
+            _initializing = true;
             // Loaded before UpdateMinMaxValue runs, because every range error message is formatted
             // from this text.
             _errorMinMaxValue = _appLanguagesService.ViewTextConverter.GetString("CustomTemplate", "ErrorMessage", _appLanguagesService.CurrentAppSupportedLang.CultureInfo);
@@ -368,7 +368,7 @@ namespace JALNENIX.Modules.User.ViewModels
 
             // Cleared before the first real range update and validation. Both would return early
             // while the flag is still set.
-            _intialize = false;
+            _initializing = false;
             UpdateMinMaxValue();
             // Validate uses its default, which allows blanks, so empty fields of a new template
             // are not flagged on arrival.
@@ -472,7 +472,7 @@ namespace JALNENIX.Modules.User.ViewModels
 
         private void TextChangedCallback()
         {
-            if (_intialize == false)
+            if (_initializing == false)
             {
                 UpdateValues();
                 TemplateOverlayViewModel.UpdateTemplate(CurrentTemplateLayoutModel);
@@ -488,7 +488,7 @@ namespace JALNENIX.Modules.User.ViewModels
         /// </summary>
         private bool Validate(bool allowBlank = true)
         {
-            if (_intialize)
+            if (_initializing)
                 return true;
 
             // The name box has no numeric range. It is an error only under strict validation and
@@ -510,7 +510,7 @@ namespace JALNENIX.Modules.User.ViewModels
         /// </summary>
         private void UpdateMinMaxValue()
         {
-            if (_intialize)
+            if (_initializing)
                 return;
 
             double minValue = Math.Round(GetValue(1), 2);
