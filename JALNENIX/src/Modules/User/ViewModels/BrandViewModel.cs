@@ -85,8 +85,7 @@ namespace JALNENIX.Modules.User.ViewModels
 
             // The list holds the enum names, so OnOk can turn the selected name back into the enum
             // with Enum.Parse.
-            var list1 = System.Enum.GetNames(typeof(SDCardType));
-            SDCardModels = new ObservableCollection<string>(list1);
+            SDCardModels = new ObservableCollection<string>(System.Enum.GetNames(typeof(SDCardType)));
         }
 
         public void OnNavigatedTo(NavigationContext navigationContext)
